@@ -4,7 +4,6 @@ using System.Collections;
 using System.Web;
 using System.Globalization;
 using System.Collections.Generic;
-using JW;
 
 namespace LorveTro
 {

@@ -9,7 +9,6 @@ namespace LorveTro
     /// </summary>
     internal partial class Scrub
     {
-        private static Config config = new Config();
 
         /// <summary>
         /// to filter a string 

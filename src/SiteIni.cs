@@ -72,7 +72,7 @@ namespace LorveTro
         public string TimeOffsetDst { get { return m_timeoffsetdst; } set { m_timeoffsetdst = value; } }
         public bool Dst { get { return m_dst; } set { m_dst = value; } }
         public TimeSpan Offset { get { return m_offset; } }
-        public CultureInfo CultureInfo { get { return m_cultureinfo; } }
+        public CultureInfo CultureInfo { get { return m_cultureinfo; } set { m_cultureinfo = value; } }
         public Encoding[] Encoder { get { return m_encoder; } set { m_encoder = value; } }
         public int MaxDays { get { return m_maxdays; } }
         public int MaxPages { get { return m_maxpages; } }

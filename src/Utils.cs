@@ -303,6 +303,38 @@ namespace LorveTro
             return chance;
         }
 
+        /// <summary>
+        /// The parts of a title split by ; or :, trimmed; the whole title when it has no parts.
+        /// </summary>
+        public List<string> SplitTitles( string title )
+        {
+            List<string> parts = new List<string>();
+            foreach( string part in title.Split( new char[] { ';', ':' } ) )
+            {
+                if( part.Trim() != "" ) parts.Add( part.Trim() );
+            }
+            if( parts.Count == 0 ) parts.Add( title );
+            return parts;
+        }
+
+        /// <summary>
+        /// True when word, lowercase, is the number written out in English or Dutch, or in Roman
+        /// numerals, e.g. "three", "drie" or "iii" for 3.
+        /// </summary>
+        public bool WordIsNumber( string word, int number )
+        {
+            string[][] names = {
+                new string[] { "one", "two", "three", "four", "five", "six", "seven", "eight", "nine", "ten", "eleven", "twelve" },
+                new string[] { "een", "twee", "drie", "vier", "vijf", "zes", "zeven", "acht", "negen", "tien", "elf", "twaalf" },
+                new string[] { "i", "ii", "iii", "iv", "v", "vi", "vii", "viii", "ix", "x", "xi", "xii" } };
+            if( number < 1 || number > 12 ) return false;
+            foreach( string[] language in names )
+            {
+                if( language[number - 1] == word.ToLower() ) return true;
+            }
+            return false;
+        }
+
         public float TitleMatch( string X_Title, string I_Title )
         {
             float chance = 0;
