@@ -369,6 +369,7 @@ namespace LorveTro
               // null.
               StreamReader reader = new StreamReader(stream, encoding);
               html = reader.ReadToEnd();
+              response.Close();
             }
             catch (WebException ex)
             {
