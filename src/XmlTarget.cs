@@ -174,7 +174,7 @@ namespace LorveTro
         {
             XmlDocument list = new XmlDocument();
             list.AppendChild(list.CreateXmlDeclaration("1.0", "UTF-8", null));
-            list.AppendChild(list.CreateComment(" channels of " + chan.Site + ", made by " + nameVersionAuthor + " on " + DateTime.Now.ToString("yyyy-MM-dd") + " "));
+            list.AppendChild(list.CreateComment(" channels of " + chan.Site + ", made by " + nameVersionAuthor.Replace("--", "-") + " on " + DateTime.Now.ToString("yyyy-MM-dd") + " "));
             XmlElement settings = list.CreateElement("settings");
             list.AppendChild(settings);
             string[] channels = siteChannels.Split('|');

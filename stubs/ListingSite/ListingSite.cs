@@ -1,8 +1,8 @@
 // Stand-in for the TV listing web sites and the movie-database site that LorveTro reads, which
 // cannot be reached here. A small web server on 127.0.0.1 that generates its pages from
 // listings.txt (or the data file named on the command line), read anew for every request:
-//   /channels                          the list of the site's channels
-//   /guide/{id}/{yyyy-MM-dd}           a day's index page of a channel (also POST /guide with
+//   /guide/{id}/{yyyy-MM-dd}           a day's index page of a channel, with the list of the
+//                                      site's channels at its top (also POST /guide with
 //                                      date= and channel= in the form, and /closed/..., which
 //                                      robots.txt disallows, and /member/..., which needs the
 //                                      cookie session=lorvetro)
@@ -71,15 +71,6 @@ namespace ListingSite
             {
                 page = "User-agent: *\nDisallow: /closed/\n";
             }
-            else if (path[0] == "channels")
-            {
-                StringBuilder html = new StringBuilder("<html><body><ul class=\"channels\">\n");
-                foreach (string[] channel in Records("channel"))
-                {
-                    html.Append("<li class=\"channel\"><span class=\"id\">" + channel[1] + "</span><span class=\"name\">" + Encode(channel[2]) + "</span></li>\n");
-                }
-                page = html.Append("</ul></body></html>\n").ToString();
-            }
             else if ((path[0] == "guide" || path[0] == "closed") && path.Length == 3)
             {
                 page = Index(path[1], path[2]);
@@ -115,7 +106,12 @@ namespace ListingSite
 
         static string Index(string channel, string date)
         {
-            StringBuilder html = new StringBuilder("<html><body>\n<h1 class=\"date\">" + Encode(date) + "</h1>\n<ul class=\"guide\">\n");
+            StringBuilder html = new StringBuilder("<html><body>\n<ul class=\"channels\">\n");
+            foreach (string[] other in Records("channel"))
+            {
+                html.Append("<li class=\"channel\"><span class=\"id\">" + other[1] + "</span><span class=\"name\">" + Encode(other[2]) + "</span></li>\n");
+            }
+            html.Append("</ul>\n<h1 class=\"date\">" + Encode(date) + "</h1>\n<ul class=\"guide\">\n");
             foreach (string[] show in Records("show"))
             {
                 if (show[1] != channel) { continue; }
