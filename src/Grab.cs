@@ -523,7 +523,7 @@ namespace LorveTro
     //debug
     public string FetchHtmlPageWithWget(string url, bool index, SiteIni siteini, string type, Config conf, string dummy)
     {
-      string html = null;
+      string html = "";
 
       if (url != "")
       {
@@ -569,6 +569,9 @@ namespace LorveTro
         downloader.StartInfo.FileName = conf.ConfigIniLogPath + "wget.exe";
         downloader.StartInfo.Arguments = arguments;
         downloader.Start();
+        // Where files are not locked while written (Linux), the output is complete only once the
+        // tool has ended.
+        downloader.WaitForExit();
     
         bool downloaded = false; 
         string log  = ""; 

@@ -3328,7 +3328,7 @@ namespace LorveTro
                 }
 			}
 			
-			return CheckRobotsFile(robotsfile,url,robotsurl,config);
+			return CheckRobotsFile(robotsfile,url.Replace("$$","//"),robotsurl,config);
 		}
 
 		/// <summary>

@@ -16,7 +16,7 @@ namespace LorveTro.Tests
         public readonly string Folder;
         public readonly string Data;
         public readonly int Port;
-        private readonly Process stub;
+        private readonly System.Collections.Generic.List<Process> servers = new System.Collections.Generic.List<Process>();
 
         internal static string BinFolder
         {
@@ -29,10 +29,7 @@ namespace LorveTro.Tests
             string root = Path.Combine(Path.GetTempPath(), "lorvetro-" + Path.GetRandomFileName());
             Folder = Path.Combine(root, "example") + "/";
             Data = Path.Combine(root, "listings.txt");
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            Port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            Port = FreePort();
             foreach (string file in Directory.GetFiles(Path.Combine(repository, "example"), "*", SearchOption.AllDirectories))
             {
                 string copy = Folder + file.Substring(Path.Combine(repository, "example").Length + 1);
@@ -40,15 +37,36 @@ namespace LorveTro.Tests
                 File.WriteAllText(copy, File.ReadAllText(file).Replace("127.0.0.1:8750", "127.0.0.1:" + Port));
             }
             File.Copy(Path.Combine(repository, "stubs", "ListingSite", "listings.txt"), Data);
-            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(BinFolder, "ListingSite.exe") + "\" " + Port + " \"" + Data + "\"");
+            Start("mono", "\"" + Path.Combine(BinFolder, "ListingSite.exe") + "\" " + Port + " \"" + Data + "\"", Port);
+        }
+
+        public static int FreePort()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Starts a server that the run needs, and waits until it takes connections on port.
+        /// </summary>
+        public void Start(string file, string arguments, int port)
+        {
+            ProcessStartInfo start = new ProcessStartInfo(file, arguments);
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
-            stub = Process.Start(start);
-            stub.OutputDataReceived += (sender, e) => { };
-            stub.BeginOutputReadLine();
+            start.RedirectStandardError = true;
+            Process server = Process.Start(start);
+            server.OutputDataReceived += (sender, e) => { };
+            server.ErrorDataReceived += (sender, e) => { };
+            server.BeginOutputReadLine();
+            server.BeginErrorReadLine();
+            servers.Add(server);
             for (int i = 0; i < 100; i++)
             {
-                try { using (TcpClient client = new TcpClient("127.0.0.1", Port)) { break; } }
+                try { using (TcpClient client = new TcpClient("127.0.0.1", port)) { break; } }
                 catch (SocketException) { Thread.Sleep(100); }
             }
         }
@@ -90,7 +108,10 @@ namespace LorveTro.Tests
 
         public void Dispose()
         {
-            try { stub.Kill(); } catch (InvalidOperationException) { }
+            foreach (Process server in servers)
+            {
+                try { server.Kill(); } catch (InvalidOperationException) { }
+            }
         }
     }
 }
