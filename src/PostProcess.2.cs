@@ -107,14 +107,16 @@ namespace LorveTro
                 foreach (XmlNode o in new Utils.Isolator(old)) { parent.RemoveChild(o); }
                 foreach (string[] template in templates.Values)
                 {
-                    string text = Fill(template);
-                    if (text == "") { continue; }
-                    XmlElement element = xn.OwnerDocument.CreateElement(name);
-                    if (attribute != null && template[0] != "") { element.SetAttribute(attribute, template[0]); }
-                    if (name == "rating" || name == "star-rating")
-                    { element.AppendChild(xn.OwnerDocument.CreateElement("value")).InnerText = text; }
-                    else { element.InnerText = text; }
-                    after = after == null ? parent.PrependChild(element) : parent.InsertAfter(element, after);
+                    // Values joined by '|', such as several actors, become one element each.
+                    foreach (string text in Fill(template).Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries))
+                    {
+                        XmlElement element = xn.OwnerDocument.CreateElement(name);
+                        if (attribute != null && template[0] != "") { element.SetAttribute(attribute, template[0]); }
+                        if (name == "rating" || name == "star-rating")
+                        { element.AppendChild(xn.OwnerDocument.CreateElement("value")).InnerText = text.Trim(); }
+                        else { element.InnerText = text.Trim(); }
+                        after = after == null ? parent.PrependChild(element) : parent.InsertAfter(element, after);
+                    }
                 }
                 if (!parent.HasChildNodes && parent != xn) { xn.RemoveChild(parent); }
             }

@@ -925,7 +925,7 @@ namespace LorveTro
                     xlmdb.DocumentElement.AppendChild(nomatch);
                     var select = xn.Attributes["start"].Value.Substring(0, 8);
                     XmlElement entry_date = xlmdb.CreateElement("entry-date");
-                    entry_date.InnerText = DateTime.Today.Date.ToString(select);
+                    entry_date.InnerText = DateTime.Today.Date.ToString("yyyyMMdd");
                     nomatch.AppendChild(entry_date);
                     XmlElement attempts = xlmdb.CreateElement("attempts");
                     attempts.InnerText = "1";
@@ -969,7 +969,7 @@ namespace LorveTro
                     xlmdb.DocumentElement.AppendChild(show);
                     var select = xn.Attributes["start"].Value.Substring(0, 8);
                     XmlElement entry_date = xlmdb.CreateElement("entry-date");
-                    entry_date.InnerText = DateTime.Today.Date.ToString(select);
+                    entry_date.InnerText = DateTime.Today.Date.ToString("yyyyMMdd");
                     show.AppendChild(entry_date);
                     if (ms.ShowId != "")
                     {
@@ -2213,8 +2213,7 @@ namespace LorveTro
             }
 
             /// <summary>
-            /// Counts how many of the named optional elements the programme has. The episode
-            /// options look inside credits.
+            /// Counts how many of the named optional elements the programme has.
             /// </summary>
             private int matches(string[] optionals, XmlNode show)
             {
@@ -2233,7 +2232,7 @@ namespace LorveTro
                                 if (show.SelectSingleNode("date") != null) { result += 1; }
                                 break;
                             case "description":
-                                if (show.SelectSingleNode("description") != null) { result += 1; }
+                                if (show.SelectSingleNode("desc") != null) { result += 1; }
                                 break;
                             case "subtitle":
                                 if (show.SelectSingleNode("sub-title") != null) { result += 1; }
@@ -2269,10 +2268,10 @@ namespace LorveTro
                                 if (xncredit != null && xncredit.SelectSingleNode("commentator") != null) { result += 1; }
                                 break;
                             case "episode":
-                                if (xncredit != null && xncredit.SelectSingleNode("episode-num") != null) { result += 1; }
+                                if (show.SelectSingleNode("episode-num") != null) { result += 1; }
                                 break;
                             case "episode-num":
-                                if (xncredit != null && xncredit.SelectSingleNode("episode-num") != null) { result += 1; }
+                                if (show.SelectSingleNode("episode-num") != null) { result += 1; }
                                 break;
 
                         }
@@ -3767,7 +3766,7 @@ namespace LorveTro
                 XmlNode xnfn = Settings.SelectSingleNode("filename");
                 if (xnfn != null)
                 {
-                    fname = xnfn.InnerText;
+                    fname = Path.IsPathRooted(xnfn.InnerText) ? xnfn.InnerText : Program.config.ConfigIniLogPath + xnfn.InnerText;
                 }
                 // The target must differ from the guide file being read. A missing or equal
                 // filename is redirected to the same file name inside the mdb folder.
@@ -4023,7 +4022,7 @@ namespace LorveTro
                     var Ldbfilename = Settings.SelectSingleNode("ldbfilename");
                     if (Ldbfilename != null)
                     {
-                        m_ldbfile = Ldbfilename.InnerText;
+                        m_ldbfile = System.IO.Path.IsPathRooted(Ldbfilename.InnerText) ? Ldbfilename.InnerText : Program.config.ConfigIniLogPath + Ldbfilename.InnerText;
                         var upda = Ldbfilename.Attributes["update"];
                         if (upda != null)
                         { m_ldbupdate = upda.InnerText; }

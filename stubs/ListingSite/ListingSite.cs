@@ -6,7 +6,8 @@
 //                                      date= and channel= in the form, and /closed/..., which
 //                                      robots.txt disallows, and /member/..., which needs the
 //                                      cookie session=lorvetro)
-//   /show/{id}/{yyyy-MM-dd}/{HHmm}     the detail page of a show
+//   /show/{id}/{yyyy-MM-dd}/{HHmm}     the detail page of a show (with the year of a film that
+//                                      the movie database knows)
 //   /mdb/search?q={title}              search results of the movie database
 //   /mdb/title/{film id}               the page of a film
 //   /robots.txt
@@ -135,7 +136,11 @@ namespace ListingSite
                 {
                     html.Append("<li class=\"actor\">" + Encode(actor) + "</li>\n");
                 }
-                html.Append("</ul>\n<span class=\"category\">" + Encode(show[6]) + "</span>\n<span class=\"date\">" + Encode(date) + "</span>\n");
+                html.Append("</ul>\n<span class=\"category\">" + Encode(show[6]) + "</span>\n");
+                foreach (string[] film in Records("film"))
+                {
+                    if (film[2] == show[4]) { html.Append("<span class=\"year\">" + film[3] + "</span>\n"); }
+                }
                 return html.Append("</div></body></html>\n").ToString();
             }
             return null;
