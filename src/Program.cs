@@ -600,14 +600,14 @@ namespace LorveTro
             XmlDocument xc = xsource.XChannels[xmltv_id];
 
             // remove old programme entries
-            XmlNodeList progNodes = xc.SelectNodes("/tv/programme");
+            XmlNodeList progNodes = xc.SelectNodes("/channel/programme");
             // Nodes are removed while looping, so the loop goes through Utils.Isolator rather than
             // the XmlNodeList itself.
             foreach (XmlNode progNode in new Utils.Isolator(progNodes))
             {
                 progNode.ParentNode.RemoveChild(progNode);
             }
-            xc.SelectNodes("/tv/programme");
+            xc.SelectNodes("/channel/programme");
 
             // Import new programme entries
             XmlNodeList xn = xtarget.XTarget.SelectNodes("/tv/programme[@channel = \"" + xmltv_id + "\"]");
@@ -618,7 +618,7 @@ namespace LorveTro
                 XmlNode add_node = xc.ImportNode(node, deep: true);
                 xc.DocumentElement.AppendChild(add_node);
             }
-            xc.SelectNodes("/tv/programme");
+            xc.SelectNodes("/channel/programme");
 
             // Refresh memory model
             xsource.XChannels[xmltv_id] = xc;

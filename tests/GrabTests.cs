@@ -81,5 +81,22 @@ namespace LorveTro.Tests
                 Assert.Equal(Site.Time(0, "23:00"), copy.Attributes["stop"].Value);
             }
         }
+
+        [Fact]
+        public void CombinedChannelTakesTheShowsOfBothRowsAndTrimsOverlaps()
+        {
+            using (Site site = new Site())
+            {
+                site.Edit("LorveTro++.config.xml", "site_id=\"2\" xmltv_id=\"Two\">Channel Two", "site_id=\"2\" xmltv_id=\"One\">Channel One");
+                site.Run();
+                XmlDocument guide = site.Guide();
+                Assert.Equal(18, guide.SelectNodes("/tv/programme[@channel='One']").Count);
+                XmlNode news = guide.SelectSingleNode("/tv/programme[@channel='One' and @start='" + Site.Time(0, "06:00") + "']");
+                Assert.Equal(Site.Time(0, "07:00"), news.Attributes["stop"].Value);
+                Assert.Equal("Cartoon Club", guide.SelectSingleNode("/tv/programme[@channel='One' and @start='" + Site.Time(0, "07:00") + "']/title").InnerText);
+                site.Run();
+                Assert.Equal(18, site.Guide().SelectNodes("/tv/programme[@channel='One']").Count);
+            }
+        }
     }
 }
