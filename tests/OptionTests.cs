@@ -70,6 +70,8 @@ namespace LorveTro.Tests
         {
             using (Site site = new Site())
             {
+                site.Edit("LorveTro++.config.xml", "update=\"none\"", "update=\"\"");
+                Assert.Contains("Three skipped, no update requested!", site.Run());
                 site.Edit("LorveTro++.config.xml", "<update></update>", "<update>i</update>");
                 string output = site.Run();
                 Assert.Contains("Update requested for - 4 - out of - 4 - channels", output);
