@@ -80,9 +80,9 @@ namespace LorveTro
                 bool value = false;
                 for (int i = 1; i < template.Length; i++)
                 {
-                    string piece = Expand(template[i].Trim());
                     if (template[i].Contains("'"))
                     {
+                        string piece = Expand(template[i].Trim());
                         placeholder = true;
                         if (piece != "") { value = true; }
                         text += piece;
