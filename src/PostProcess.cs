@@ -951,7 +951,8 @@ namespace LorveTro
                 XmlNode mid = xlmdb.SelectSingleNode("//showid[. = " + ms.ShowIds[ms.MdbRun].Split('/')[0] + "]");
                 // The sub-title check searches the whole database and not the same show entry. So
                 // a series counts as present when both the id and the sub-title exist anywhere.
-                XmlNode sid = xlmdb.SelectSingleNode("//sub-title[. = \"" + ms.MdbSubTitle + "\"]");
+                XmlNode sid = null;
+                foreach (XmlNode st in xlmdb.SelectNodes("//sub-title")) { if (st.InnerText == ms.MdbSubTitle) { sid = st; } }
                 switch (type)
                 {
                     case "movies":
@@ -2020,6 +2021,8 @@ namespace LorveTro
                     // are read without null checks.
                     var channelnew = (xnprogramme.Attributes["channel"].Value);
                     var firstchan = false;
+                    select = false;
+                    series = false;
                     if (channelnew != channelbefore)
                     {
                         channelbefore = channelnew;
@@ -2193,9 +2196,8 @@ namespace LorveTro
                     {
                         Console.Write(" : no MDB data requested");
                     }
-                    // When Series2Select is off, series keeps its value from the last loop that
-                    // checked it, which starts as true. That value decides whether the programme
-                    // is added here.
+                    // Both flags start false for each programme, so a programme that is neither
+                    // a movie nor a series candidate, or sits on an excluded channel, is added here.
                     if (!select && !series)
                     {
                         m_notselected.Add(nsnotselected, xnprogramme);
@@ -3911,11 +3913,11 @@ namespace LorveTro
             string[] m_serieunselect;
             string[] m_serieselectaddif;
             int m_moviematchminimum = 2;
-            string[] m_moviematchmust;
-            string[] m_moviematchoptional;
+            string[] m_moviematchmust = new string[] { "title" };
+            string[] m_moviematchoptional = new string[0];
             int m_seriematchminimum = 2;
-            string[] m_seriematchmust;
-            string[] m_seriematchoptional;
+            string[] m_seriematchmust = new string[] { "title" };
+            string[] m_seriematchoptional = new string[0];
             float m_starratingmultiply=1;
             float m_starratingsubtract=0;
             float m_starratingmax=10;

@@ -21,6 +21,7 @@ namespace LorveTro.Tests
                 Assert.EndsWith("A keeper of a lonely lighthouse finds a message in a bottle.", film["desc"].InnerText);
                 Assert.Equal("2019", film["date"].InnerText);
                 Assert.Null(result.SelectSingleNode("/tv/programme[title='Unknown Film Title']/star-rating"));
+                Assert.Null(result.SelectSingleNode("/tv/programme[@channel='One' and title='Garden Time']/credits"));
 
                 XmlDocument local = new XmlDocument();
                 local.Load(site.Folder + "mdb/localmdb.xml");
@@ -46,6 +47,34 @@ namespace LorveTro.Tests
                 Assert.Contains("Found 0 movie - and 0 serie candidates.", site.Run());
                 site.Edit("mdb/mdb.config.xml", "duration=\"150\" minumum=\"1\" contains=\"movie\"", "duration=\"90\" minumum=\"1\" contains=\"drama\"");
                 Assert.Contains("Found 4 movie - and 0 serie candidates.", site.Run());
+            }
+        }
+
+        [Fact]
+        public void MdbMatchesWithoutOptionalListOrMatchSection()
+        {
+            using (Site site = new Site())
+            {
+                site.Edit("mdb/mdb.config.xml", " optional=\"director\"", "");
+                Assert.Contains("Match in 127.0.0.1", site.Run());
+                Assert.Contains("Match in local MDB, show_id = 1001", site.Run());
+                site.Edit("mdb/mdb.config.xml", "<matchmovie minimum=\"1\" mustmatch=\"title\"/>", "");
+                File.Delete(site.Folder + "mdb/localmdb.xml");
+                Assert.Contains("Finished Postprocess MDB", site.Run());
+            }
+        }
+
+        [Fact]
+        public void MdbSubTitleWithQuotesIsStoredInTheLocalDatabase()
+        {
+            using (Site site = new Site())
+            {
+                site.Edit(site.Data, "a message in a bottle", "a \"message\" in a bottle");
+                File.AppendAllText(site.Folder + "mdb/tvmdb.ini", "mdb_subtitle.scrub {single|p1|<p class=\"plot\">||</p>|</p>}\n");
+                site.Run();
+                XmlDocument local = new XmlDocument();
+                local.Load(site.Folder + "mdb/localmdb.xml");
+                Assert.Contains("\"message\"", local.SelectSingleNode("/shows/show[showid='1001']/sub-title").InnerText);
             }
         }
 
