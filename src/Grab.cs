@@ -101,6 +101,7 @@ namespace LorveTro
       do
       {
         retries++;
+        System.Net.FtpWebResponse response = null;
         try
         {
           // This callback is process-wide through ServicePointManager, so it applies to every
@@ -112,7 +113,7 @@ namespace LorveTro
           request.Credentials = new System.Net.NetworkCredential(username, password);
           request.Timeout = timeout;
 
-          System.Net.FtpWebResponse response = (System.Net.FtpWebResponse)request.GetResponse();
+          response = (System.Net.FtpWebResponse)request.GetResponse();
           System.IO.Stream responseStream = response.GetResponseStream();
 
           System.IO.StreamReader reader = new System.IO.StreamReader(responseStream);
@@ -157,6 +158,10 @@ namespace LorveTro
         {
           u.Log("\nError downloading page: " + ex.Message + " (" + (retries * timeout / 1000) + "sec)" + "\nRetry " + retries + " of " + retry + " times");
           Console.WriteLine("\nError downloading page: " + ex.Message + " (" + (retries * timeout / 1000) + "sec)" + "\nRetry " + retries + " of " + retry + " times");
+        }
+        finally
+        {
+          if (response != null) { response.Close(); }
         }
       } while (content == "" && (retries < retry));
       return content; 
@@ -256,6 +261,7 @@ namespace LorveTro
           HttpWebRequest    request  = null;
           CookieContainer   cookies  = new CookieContainer();
           Stream            stream   = null;
+          HttpWebResponse   response = null;
           bool              relocated= false;
           Uri               previous = null;
           int               retries  = 0;
@@ -267,6 +273,7 @@ namespace LorveTro
           do
           {
             retries++;
+            relocated = false;
             try
             {
               System.Net.ServicePointManager.ServerCertificateValidationCallback =  new System.Net.Security.RemoteCertificateValidationCallback(Validator); 
@@ -317,19 +324,16 @@ namespace LorveTro
               {
                 if (m_cookies.Count > 0)
                 {
-                  // A non-empty kept cookie set replaces the fresh container, so cookies the
-                  // server sets on this request go into cookies2 and are not seen by the
-                  // GetCookies call further down.
-                  CookieContainer cookies2 = new CookieContainer();
-                  cookies2.Add(m_cookies);
-                  request.CookieContainer = cookies2;
+                  // A non-empty kept cookie set is added to the request's container, so it is
+                  // kept by the GetCookies call further down with what the server sets.
+                  cookies.Add(m_cookies);
                 }
               }
 
               // This turns on lenient header parsing before the response is read, so the framework
               // accepts some headers it would otherwise reject from loose servers.
               SetUseUnsafeHeaderParsing(true);
-              HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+              response = (HttpWebResponse)request.GetResponse();
               stream = response.GetResponseStream();
               // Reading the body uses only the base timeout and does not scale with the pass
               // number.
@@ -369,10 +373,11 @@ namespace LorveTro
               // null.
               StreamReader reader = new StreamReader(stream, encoding);
               html = reader.ReadToEnd();
-              response.Close();
+              reader.Close();
             }
             catch (WebException ex)
             {
+              if (ex.Response != null) { ex.Response.Close(); }
               string message = ex.Message;
               // For robots every WebException, 404 included, maps to the robots case: the check is
               // skipped and an empty string is returned with no retry.
@@ -418,6 +423,10 @@ namespace LorveTro
             {
               u.Log("\nError downloading page: " + ex.Message + " (" + (retries * timeout / 1000) + "sec)" + "\nRetry " + retries + " of " + retry + " times");
               Console.WriteLine("\nError downloading page: " + ex.Message + " (" + (retries * timeout / 1000) + "sec)" + "\nRetry " + retries + " of " + retry + " times");
+            }
+            finally
+            {
+              if (response != null) { response.Close(); response = null; }
             }
           } while (((html == "") && (retries < retry)) || relocated);
         }
@@ -480,6 +489,7 @@ namespace LorveTro
       downloader.StartInfo.FileName = conf.ConfigIniLogPath + "wget.bat";
       downloader.StartInfo.Arguments = arguments; 
       downloader.Start();
+      downloader.WaitForExit();
         
       bool downloaded = false; 
       string log  = ""; 
@@ -487,8 +497,8 @@ namespace LorveTro
       int retries = 0;
 
       downloaded = false;
-        // This polls with no delay and no limit until the output file can be read. It blocks until
-        // the download tool creates the file and releases it.
+        // The tool has ended, so the output file is read once it is there; without it the page
+        // stays empty.
         do
         {
           try
@@ -499,7 +509,7 @@ namespace LorveTro
           catch  
           {
           }
-        } while (!downloaded);
+        } while (!downloaded && File.Exists(datPath));
       downloader.Close();
       File.Delete(datPath);
 
@@ -589,7 +599,7 @@ namespace LorveTro
           catch  
           {
           }
-        } while (!downloaded);
+        } while (!downloaded && File.Exists(datPath));
         downloader.Close();
         File.Delete(datPath);
 

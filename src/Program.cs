@@ -467,7 +467,7 @@ namespace LorveTro
                                                 }
                                                 if (Chan.ScrubStrings.IndexSiteId != null)
                                                 {
-                                                    Console.Write(""); strIndexPages += strIndex;
+                                                    Console.Write(""); if (!hassubpages) { strIndexPages += strIndex; }
                                                     if (pc == 0 && subpageurlcount == 0 && Chan.ScrubStrings.IndexSiteId != null)
                                                     {
                                                         Scrub tmpscrub = new Scrub(config, Chan, false);
@@ -815,7 +815,6 @@ namespace LorveTro
                 // first show in sa[]
                 DateTime starttimeoneshowonly = config.TimeOneShowOnly;
                 int FirstShow = 0;
-                int dayaddstop = 0;
 
                 if (Chan.ScrubStrings.FirstShow != -1)
                 { FirstShow = Chan.ScrubStrings.FirstShow; }
@@ -876,7 +875,7 @@ namespace LorveTro
                             TimeSpan duration = TimeSpan.Parse(scrubber.Duration, CultureInside);
 
                             showstop = DateTime.Parse(cacheStarttime, CultureInside).Add(duration);
-                            cacheStoptime = showstop.ToString();
+                            cacheStoptime = showstop.ToString("dd/MM/yyyy HH:mm", CultureInside);
 
                             // When a stop derived from a duration falls on the day after the
                             // start, another day is added. For example, 23:00 plus 2 hours gives
@@ -1040,7 +1039,7 @@ namespace LorveTro
                                 scrubber1.ScrubIndexShowDetails(sa[n + 1], Chan.ScrubStrings);
                                 nextshowstart = tempnextshowstart;
 
-                                tempnextshowstart = DateTime.Parse(nextshowdate.ToShortDateString() + " " + scrubber1.Start, CultureInside);
+                                tempnextshowstart = DateTime.Parse(nextshowdate.ToString("dd/MM/yyyy", CultureInside) + " " + scrubber1.Start, CultureInside);
 
                                 if (nextshowstart - tempnextshowstart > TimeSpan.FromHours(4))
                                 { tempnextshowstart = tempnextshowstart.Add(TimeSpan.FromDays(1)); nextshowdate = nextshowdate.Add(TimeSpan.FromDays(1)); }
@@ -1060,7 +1059,7 @@ namespace LorveTro
                                 TimeSpan duration = TimeSpan.Parse(scrubber.Duration, CultureInside);
 
                                 showstop = DateTime.Parse(cacheStarttime, CultureInside).Add(duration);
-                                cacheStoptime = showstop.ToString();
+                                cacheStoptime = showstop.ToString("dd/MM/yyyy HH:mm", CultureInside);
 
                                 if (showstop.Date - showstart.Date == TimeSpan.FromDays(1)) { showstop += TimeSpan.FromDays(1); }
                             }
@@ -1308,6 +1307,7 @@ namespace LorveTro
                         {
                             utils.Log("multiple entry of a show at " + cacheStarttime);
 
+                            int best = 0;
                             for (int k = 0; k < headshows.Count; k++)
                             {
                                 cacheShowtitle = headshows[k].SelectSingleNode("title[@lang = '" + language + "']").InnerText;
@@ -1315,7 +1315,8 @@ namespace LorveTro
 
                                 if (matchvalue > titlematch)
                                 {
-                                    if (k > 0) { xTarget.Remove(headshows[k - 1]); }
+                                    if (k > 0) { xTarget.Remove(headshows[best]); }
+                                    best = k;
                                     titlematch = matchvalue;
                                 }
                                 else
@@ -1644,13 +1645,13 @@ namespace LorveTro
                                 if (!Chan.ScrubStrings.KeepTabs)
                                 {
                                     strShowPageIndex = strShowPageIndex.Replace("\t", " ");
-                                    strShowPageSub = strShowPageSub.Replace("\t", " ");
+                                    strShowPageSub = strShowPageSub?.Replace("\t", " ");
                                 }
                                 // The detail pages get the same treatment so their '|' characters
                                 // do not split scrubbed fields. The replacement text is "!??!"
                                 // here, not "!?!?!" as for the index.
                                 strShowPageIndex = strShowPageIndex.Replace("|", "!??!");
-                                strShowPageSub = strShowPageSub.Replace("|", "!??!");
+                                strShowPageSub = strShowPageSub?.Replace("|", "!??!");
 
                                 scrubber.ScrubShowDetails(strShowPageIndex, Chan.ScrubStrings); // scrub the specific programme detail info
                                 string sds = scrubber.UrlSub;
@@ -1667,9 +1668,9 @@ namespace LorveTro
                             }
                             else
                             {
-                                // If the detail fetch fails, a fresh Scrub replaces the current
-                                // one, so the fields below come from that new instance.
-                                scrubber = new Scrub();
+                                // If the detail fetch fails, the details are cleared and the
+                                // index values stay, so the title becomes the index title + " (?)".
+                                scrubber.ClearDetails();
                             }
                         }
                         else
@@ -1684,22 +1685,20 @@ namespace LorveTro
                                 DateTime scrubstoptime = showstop;
                                 if (scrubber.StopAlternative != "")
                                 {
-                                    if (!DateTime.TryParse(scrubber.StopAlternative, out scrubstoptime))
+                                    if (!DateTime.TryParse(scrubber.StopAlternative, CultureInfo.CurrentCulture, DateTimeStyles.NoCurrentDateDefault, out scrubstoptime))
                                     { scrubstoptime = showstop; }
+                                    // A stop without a date is on the day of the show's start.
+                                    else if (scrubstoptime.Date == DateTime.MinValue) { scrubstoptime = showstart.Date + scrubstoptime.TimeOfDay; }
                                 }
                                 else if (scrubber.DurationAlternative != "")
                                 {
                                     TimeSpan duration;
                                     if (!TimeSpan.TryParse(scrubber.DurationAlternative, out duration))
-                                    { duration = showstart - showstop; }
+                                    { duration = showstop - showstart; }
                                     scrubstoptime = showstart.Add(duration);
                                 }
-                                scrubstoptime = scrubstoptime + TimeSpan.FromDays(dayaddstop);
-                                // dayaddstop carries over from show to show. After one detail stop
-                                // time has been found to wrap past midnight, all later detail stop
-                                // times of this channel are moved forward by the same number of
-                                // days.
-                                if (scrubstoptime < showstart && showstart - scrubstoptime > TimeSpan.FromHours(4)) { dayaddstop++; scrubstoptime = scrubstoptime.Add(TimeSpan.FromDays(1)); }
+                                // A detail stop time that wraps past midnight ends the next day.
+                                if (scrubstoptime < showstart && showstart - scrubstoptime > TimeSpan.FromHours(4)) { scrubstoptime = scrubstoptime.Add(TimeSpan.FromDays(1)); }
                                 if (scrubstoptime != showstop)
                                 {
                                     showstop = scrubstoptime;

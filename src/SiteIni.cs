@@ -447,8 +447,7 @@ namespace LorveTro
                         u.Log("reading " + ini_file + " -- " + line.Split('-')[0].Replace("*", "").Replace("@","").Trim());
                     }
                 }
-                // The "*@MinSWversion" form is listed twice, while "*@MinVersion" is not accepted.
-                if (line.StartsWith("* @MinSWversion") || line.StartsWith("*@MinSWversion") || line.StartsWith("* @MinVersion") || line.StartsWith("*@MinSWversion"))
+                if (line.StartsWith("* @MinSWversion") || line.StartsWith("*@MinSWversion") || line.StartsWith("* @MinVersion") || line.StartsWith("*@MinVersion"))
                 {
                     string minsw = "";
                     string iniminsw = "0";
@@ -728,7 +727,7 @@ namespace LorveTro
                                                 }
                                                 else
                                                 {
-                                                    m_hourskip = TimeSpan.FromMinutes(0);
+                                                    m_minuteskip = TimeSpan.FromMinutes(0);
                                                 }
                                             }
                                         }
@@ -813,7 +812,8 @@ namespace LorveTro
                                     if (m_dateformat.Length == 9)
                                     {
                                         string dayend = m_dateformat[8].Split('=')[0];
-                                        int today = (int)DateTime.Today.DayOfWeek;
+                                        // Monday is 1 and Sunday 7, the positions of the names.
+                                        int today = ((int)DateTime.Today.DayOfWeek + 6) % 7 + 1;
                                         string dayoffset = m_dateformat[today];
                                         // The seven names are written twice in a row so a forward
                                         // scan from today can wrap past the week's end without
@@ -830,8 +830,6 @@ namespace LorveTro
                                         // runs past the doubled list and throws.
                                         while (listd != dayend)
                                         {
-                                            // With DayOfWeek 0 (Sunday), today-1 is -1 and the
-                                            // first read is out of range.
                                             listd = listday[(today - 1) + (days)];
                                             days++;
                                         }
@@ -3072,7 +3070,7 @@ namespace LorveTro
 		public void CalcLoopEnd(Dictionary<int, string> ops, string ini_file , Utils u)
         {
             int i = 0;
-            int j = 0;
+            int j = -1;
             for (int k = 0; k < ops.Keys.Count; k++)
             {
                 string op = ops[k];
@@ -3080,7 +3078,7 @@ namespace LorveTro
                 {
                     string loop_s = "";
                     // A numeric count is left as it stands. i holds that parsed value, but j stays
-                    // 0, so nothing is rewritten.
+                    // -1, so nothing is rewritten.
                     if (!int.TryParse(op.Split('|')[1], out i))
                     {
                         //if not an integer ==> it is 'end' or a 'mistake'
@@ -3113,12 +3111,11 @@ namespace LorveTro
                         }
                     }
                 }
-                // j marks a loop line whose count was just computed. Index 0 can never be
-                // rewritten this way, since j > 0 is the trigger.
-                if (j > 0)
+                // j marks a loop line whose count was just computed.
+                if (j >= 0)
                 {
                     ops[j] = ops[j].Replace("|end", "|" + i.ToString());
-                    j = 0;
+                    j = -1;
                 }
             }
         }
@@ -3200,12 +3197,9 @@ namespace LorveTro
 							u.Log("The program will attempt to correct this.");
 							u.Log("In case of remaining problems, refresh the cookiefile " + m_loadcookie);
 							DateTime future = dt.Add(TimeSpan.FromDays(6));
-							// Converts back to epoch seconds for the rewritten line. The base
-							// constant here is 621356004000000000, which is 36,000,000,000 ticks
-							// (one hour) later than the 1970 epoch used for reading. So the
-							// written value is one hour smaller than a straight inverse of the
-							// read formula.
-							long longfuture = (future.Ticks - 621356004000000000) /10000000;
+							// Converts back to epoch seconds for the rewritten line, the inverse
+							// of the read formula.
+							long longfuture = (future.Ticks - 621355968000000000) /10000000;
 							// The old expiry token is replaced with the delimiter on both sides.
 							// This avoids hitting the same digits elsewhere on the line, such as
 							// in the cookie value. Tab- and space-separated layouts are both

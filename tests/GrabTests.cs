@@ -44,6 +44,18 @@ namespace LorveTro.Tests
         }
 
         [Fact]
+        public void IndexDurationGivesTheStopOfTheShow()
+        {
+            using (Site site = new Site())
+            {
+                site.Edit("tvsite.ini", "index_stop.scrub", "index_duration.scrub");
+                site.Run();
+                XmlNode news = site.Guide().SelectSingleNode("/tv/programme[@channel='One' and @start='" + Site.Time(0, "06:00") + "']");
+                Assert.Equal(Site.Time(0, "15:00"), news.Attributes["stop"].Value);
+            }
+        }
+
+        [Fact]
         public void SecondRunKeepsUnchangedShowsAndThirdRunWritesChanges()
         {
             using (Site site = new Site())
