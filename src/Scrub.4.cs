@@ -291,6 +291,9 @@ namespace LorveTro
                         foreach (String tele in tempels)
                         {
                            String thisel = tele;
+                           // An empty token, such as one caused by doubled separators, adds
+                           // nothing to the name.
+                           if (thisel == "") { ind++; continue; }
                            if (thisel.EndsWith("."))
                            { // initials
                               thisel = thisel.ToUpper(cultinfo);
@@ -316,8 +319,6 @@ namespace LorveTro
                                  }
                                  if (!mFound)
                                  {
-                                    // Substring(0, 1) throws on an empty first token, for example
-                                    // a name that starts with a separator.
                                     letters = thisel.Substring(0, 1).ToUpper(cultinfo);
                                     thisel = letters + thisel.Substring(1) + " ";
                                  }
@@ -344,18 +345,16 @@ namespace LorveTro
                                     thisel = letters + thisel.Substring(1) + " ";
                                  }
                               }
-                              // Middle tokens shorter than four characters, counting the added
-                              // space, are lowered to keep particles such as "van" and "de" in
-                              // lower case. Longer tokens are capitalised.
-                              if ((ind != 0) && (ind != tempels.Length) && (thisel.Length < 4))
+                              // Middle tokens shorter than four characters are lowered to keep
+                              // particles such as "van" and "de" in lower case. Longer tokens and
+                              // the last one are capitalised.
+                              if ((ind != 0) && (ind < tempels.Length - 1) && (thisel.Length < 4))
                               {
                                  thisel = thisel.ToLower(cultinfo);
                               }
                               else
                                  if (ind != 0)
                                  {
-                                    // This also throws for an empty middle token, such as one
-                                    // caused by doubled separators.
                                     letters = thisel.Substring(0, 1).ToUpper(cultinfo);
                                     thisel = letters + thisel.Substring(1);
                                  }
@@ -557,12 +556,12 @@ namespace LorveTro
             {
                utl.Log("empty element before the operation!");
             }
-            if (operation.Length > 1 && element_operands != operation[1])
+            if (operation.Length > 1 && element_operands != null && element_operands != operation[1])
             {
                utl.Log("     String composer result for string-1 :");
                utl.Log("     string-1 expanded   : " + element_operands.Replace("!?double!?", "\"").Replace("!?single!?", "'"));
             }
-            if (element_new != "" && element_new != operation[2])
+            if (element_new != null && element_new != "" && element_new != operation[2])
             {
                utl.Log("     String composer result for string-2 :");
                utl.Log("     string-2  expanded  : " + element_new.Replace("!?double!?", "\"").Replace("!?single!?", "'"));

@@ -790,9 +790,8 @@ namespace LorveTro
                         multielement = multielement + elements[index] + '|';
                     }
                 }
-                // Drops the separator added after the last kept entry. If every entry is removed,
-                // multielement is "" here and Substring(0, -1) throws.
-                multielement = multielement.Substring(0, multielement.Length - 1);
+                // Drops the separator added after the last kept entry, if any entry is kept.
+                if (multielement != "") { multielement = multielement.Substring(0, multielement.Length - 1); }
             }
             if (debug)
             {
@@ -881,16 +880,13 @@ namespace LorveTro
                             {
                                 try  // under mono, duplicates are thrown here..:(
                                 {
-                                    // SortedDictionary.Add throws on an existing key. Elements
-                                    // with equal keys keep only the first one seen, and later ones
-                                    // are dropped from the output.
                                     values.Add(sortvalue, element);
                                 }
                                 catch
                                 {
-                                    myUtils.Log("Error while sorting " + ElementName + " !");
-                                    myUtils.Log("An element with Key =" + Sort_By + " + already exists.");
-                                    myUtils.Log("value skipped!!");
+                                    // SortedDictionary.Add throws on an existing key. An element
+                                    // with an equal key follows the one seen first.
+                                    values[sortvalue] = values[sortvalue] + '|' + element;
                                 }
                             }
                         }
@@ -930,17 +926,16 @@ namespace LorveTro
                         {
                             m_sort_by = GetElements(element, sort_by_params, false);
                             ScrubOperations(sortoperations, "sort", false, false);
+                            // A null key sorts as an empty one.
+                            string key = Sort_By ?? "";
                             try   // under mono, duplicates are thrown here..:(
                             {
-                                // A null key makes Add throw, and that element is dropped like a
-                                // duplicate.
-                                values.Add(Sort_By, element);
+                                values.Add(key, element);
                             }
                             catch
                             {
-                                myUtils.Log("Error while sorting " + ElementName + " !");
-                                myUtils.Log("An element with Key =" + Sort_By + " + already exists.");
-                                myUtils.Log("value skipped!!");
+                                // An element with an equal key follows the one seen first.
+                                values[key] = values[key] + '|' + element;
                             }
                         }
                         if (mode == "ascending")
@@ -984,13 +979,12 @@ namespace LorveTro
             string res = "";
 
             string[] match = null;
-            // Split() with no arguments splits on any whitespace. If the last whitespace is not a
-            // plain space, LastIndexOf returns -1 and Substring throws.
+            // Split() with no arguments splits on any whitespace.
             string[] whattodo = whathow.Split();
             string how = whattodo[whattodo.Length - 1];
-            // Everything before the final " op" is the text to match, so it may contain spaces
-            // itself.
-            string what = whathow.Substring(0, whathow.LastIndexOf(' ' + how));
+            // Everything before the final op and its separator is the text to match, so it may
+            // contain spaces itself.
+            string what = whathow.Substring(0, Math.Max(0, whathow.Length - how.Length - 1));
 
             // Only one leading quote and one trailing quote are removed. A lone quote character
             // loses it at the first step.

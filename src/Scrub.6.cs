@@ -673,9 +673,11 @@ namespace LorveTro
             }
             else if (showsplits.Keys.Count == 1)
             {
-                // This path reads key 0 directly, so it assumes the one surviving entry has key 0.
-                showsplit = showsplits[0];
-                if (ScrubStrings.IndexShowSplit[0][0].Contains("sort")) showsplit = SortIndex(showsplit,ScrubStrings.IndexShowSplit[0][0],ScrubStrings.IndexStart,debug);
+                // The one surviving entry may have any key.
+                int single = 0;
+                foreach (int z in showsplits.Keys) { single = z; }
+                showsplit = showsplits[single];
+                if (ScrubStrings.IndexShowSplit[single][0].Contains("sort")) showsplit = SortIndex(showsplit,ScrubStrings.IndexShowSplit[single][0],ScrubStrings.IndexStart,debug);
             }
             bool issplitop = false;
             foreach (KeyValuePair<int, string> operati in ScrubStrings.Operations)
@@ -686,7 +688,7 @@ namespace LorveTro
                     break;
                 }
             }
-            if (issplitop)
+            if (issplitop && showsplit != null)
             {
                 Dictionary<int, string> splitoperations = SelectedOperations("splitindex", ScrubStrings.Operations);
                 // The shows are joined with '|' into m_indexshowsplit so the split-scope
@@ -799,7 +801,7 @@ namespace LorveTro
                     indextimespans[zz] = TimeSpan.FromHours(0);
                 }
             }
-            else
+            else if (totpoint > TimeSpan.FromHours(0))
             {
                 for (int zz = 0; zz < indextimespans.Keys.Count - 1; zz++)
                 {
@@ -881,7 +883,7 @@ namespace LorveTro
                     indextimespans[zz] = TimeSpan.FromHours(0);
                 }
             }
-            else
+            else if (bestday > TimeSpan.FromHours(0))
             {
                 for (int zz = 0; zz < indextimespans.Keys.Count - 1; zz++)
                 {

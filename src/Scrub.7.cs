@@ -173,7 +173,7 @@ namespace LorveTro
                         // absorbs the index error when there is only one.
                         if ((BigTime[0][1] - storedDateTime) < ts[0].Add(-onedaytimespan))
                         {
-                            deltatimespan.Add(onedaytimespan);
+                            deltatimespan = deltatimespan.Add(onedaytimespan);
                         }
                     }
                     catch { }
@@ -713,7 +713,7 @@ namespace LorveTro
                 string line = scrubstrings.IndexTitleOriginal[0];
                 if (line.Contains("lang="))
                 {
-                    m_titlelanguage = line.Substring(line.IndexOf("lang=") + 5, 2);
+                    m_indextitlelanguage = line.Substring(line.IndexOf("lang=") + 5, 2);
                 }
             }
 
@@ -953,7 +953,6 @@ namespace LorveTro
                                 if (nextblock == (blocknumber))
                                 {
                                     blocknumber = blocknumber + 1;
-                                    break;
                                 }
                             }
                             dummynumberstable[k] = blocknumber;

@@ -194,7 +194,7 @@ namespace LorveTro
                         if (elementStart != "")
                         {
                             stringSeparators[0] = elementStart;
-                            for (int i = 1; i < blocks.Length; i++)
+                            for (int i = firstblock; i < blocks.Length; i++)
                             {
                                 string[] el = null;
                                 try
@@ -208,14 +208,14 @@ namespace LorveTro
                                     for (int j = 1; j < el.Length; j++)
                                     {
                                         if (el[j].Contains(elementEnd))
-                                            elements[i - 1] = elements[i - 1] + "|" + el[j];
+                                            elements[i - firstblock] = elements[i - firstblock] + "|" + el[j];
                                         else
-                                            elements[i - 1] = elements[i - 1] + el[j] + elementStart;
+                                            elements[i - firstblock] = elements[i - firstblock] + el[j] + elementStart;
                                     }
                                     // The first closed piece adds a leading '|' to an empty slot,
                                     // and this strips it.
-                                    if (elements[i - 1].StartsWith("|"))
-                                        elements[i - 1] = elements[i - 1].Substring(1);
+                                    if (elements[i - firstblock].StartsWith("|"))
+                                        elements[i - firstblock] = elements[i - firstblock].Substring(1);
                                 }
                                 catch
                                 {

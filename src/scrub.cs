@@ -226,15 +226,13 @@ namespace LorveTro
         if (m_subdetailtitleoriginal != "")
           {
             // "xx" stays when an original title is found but its definition carries no lang= tag.
-            m_titlelanguage = "xx";
-            // Only the first string of entry 0 is checked for a language tag. The result goes to
-            // m_titlelanguage, so a subdetail page scrubbed after the detail page replaces the
-            // language found there.
+            m_subdetailtitlelanguage = "xx";
+            // Only the first string of entry 0 is checked for a language tag.
             string s = scrubstrings.SubdetailTitleOriginal[0][0];
             // Takes the two characters after "lang=", so "lang=en" gives "en". If fewer than two
             // characters follow the tag, Substring throws.
             if (s.Contains("lang="))
-              m_titlelanguage = s.Substring(s.IndexOf("lang=") + "lang=".Length, 2);
+              m_subdetailtitlelanguage = s.Substring(s.IndexOf("lang=") + "lang=".Length, 2);
           }
 
         ElementName = "subdetail_subtitle";
