@@ -101,10 +101,9 @@ namespace LorveTro
                 strOffset = strOffset.Substring( 1, 8 );
 
                 offsetTime = TimeSpan.Parse( strOffset );
-                // The local offset is taken for the current moment, not for the show's own date,
-                // so shows on the other side of a daylight-saving change get the offset in force
-                // now.
-                localOffset = MyZone.GetUtcOffset( DateTime.Now );
+                // The local offset is taken for the show's own date, so shows on the other side of
+                // a daylight-saving change get the offset in force then.
+                localOffset = MyZone.GetUtcOffset( DateTime.ParseExact( strXmltvTime.Substring( 0, 12 ), "yyyyMMddHHmm", Program.CultureInside ) );
 
                 // The result moves guide time to local time: with local +02:00 and a guide offset
                 // of +0100, one hour is added; a "-0500" guide offset gives local plus five hours
@@ -214,7 +213,7 @@ namespace LorveTro
             // Only the even parts, those outside '[' and ']', keep '*' and '?' as wildcards;
             // bracketed parts and the subject string get the same placeholder swap, so there they
             // match literally.
-            for( int i = 0; i < sa_wilds.Length; i += 2 )
+            for( int i = 1; i < sa_wilds.Length; i += 2 )
                 sa_wilds[i] = sa_wilds[i].Replace( "*", "#|#|#" ).Replace( "?", "|#|#|" );
             foreach( string s in sa_wilds ) wildcard += s;
             str = str.Replace( "*", "#|#|#" ).Replace( "?", "|#|#|" );
@@ -258,9 +257,8 @@ namespace LorveTro
             levenshteinDistance = LevenshteinDistance.Compute( last1, last2 );
             maxLength = last1.Length;
             if( last2.Length > maxLength ) maxLength = last2.Length;
-            // If either name ends with a space the last word is empty, and two empty last words
-            // divide zero by zero.
-            float levPercL = (1.0f - (float)levenshteinDistance / (float)maxLength) * 100;
+            // If both names end with a space both last words are empty and score 0.
+            float levPercL = maxLength == 0 ? 0 : (1.0f - (float)levenshteinDistance / (float)maxLength) * 100;
             // calculate mean match
             return (levPercA + levPercL) / 2;
         }
@@ -286,7 +284,8 @@ namespace LorveTro
                     {
                         if( ca_X_Name[i] == ca_I_Name[i] ) match++;
                     }
-                    chance = ( 100 * match ) / ca_X_Name.Length;
+                    // Two empty last words, of names that end with a space, score 0.
+                    if( ca_X_Name.Length > 0 ) chance = ( 100 * match ) / ca_X_Name.Length;
                 }
                 else
                 {
@@ -349,6 +348,7 @@ namespace LorveTro
                 X_Title = subtitlex;
                 foreach( string subtitle in SplitTitles( I_Title ) )
                 {
+                    X_Title = subtitlex;
                     I_Title = subtitle.Trim();
                     I_Title = RemoveDiacritics( I_Title ).ToLower();
                     X_Title = RemoveDiacritics( X_Title ).ToLower();
@@ -502,6 +502,7 @@ namespace LorveTro
                 X_Title = subtitlex;
                 foreach( string subtitle in SplitTitles( I_Title ) )
                 {
+                    X_Title = subtitlex;
                     I_Title = subtitle.Trim();
 
                     I_Title = RemoveDiacritics( I_Title ).ToLower();
@@ -583,12 +584,10 @@ namespace LorveTro
                         // Levenshtein similarity as in NameMatchLev, e.g. distance 3 over 12
                         // characters gives 75.
                         chance2 = ( 1.0f - ( (float)levenshteinDistance / (float)maxLength ) ) * 100;
+                        // The best score over all subtitle pairs is kept.
+                        if( chance < chance2 ) chance = chance2;
                     }
                 }
-                // chance2 is only compared after all subtitles of I_Title, so only the score of
-                // the last I_Title subtitle counts for each X_Title subtitle.
-                if( chance < chance2 ) chance = chance2;
-
             }
             return chance;
         }
@@ -762,10 +761,11 @@ namespace LorveTro
                     }
                     else // end of line so just add without processing
                     {
-                        iPlus = i + 1;
+                        iPlus = stIn.Length;
                         result += stIn.Substring( i, stIn.Length - i );
                     }
                 }
+                else result += stIn.Substring( iPlus ); // the text after the last escape
             }
             return result;
         }
@@ -824,12 +824,6 @@ namespace LorveTro
         {
             if( m_logging )
             {
-                // The writer is made once outside the retry loop; after a failed attempt the same
-                // disposed writer is reused.
-                StreamWriter SW = new StreamWriter( logfile, true, Encoding.GetEncoding( "UTF-8", // use UTF-8 because logfile must always be UTF-8
-                    new EncoderReplacementFallback( "(?)" ),
-                    new DecoderReplacementFallback( "(error)" ) ) );
-
                 bool Gone = true;
                 Stopwatch timetry = new Stopwatch();
                 timetry.Start();
@@ -837,6 +831,10 @@ namespace LorveTro
                 {
                     try
                     {
+                        // A new writer is opened each attempt, appending to the log.
+                        StreamWriter SW = new StreamWriter( logfile, true, Encoding.GetEncoding( "UTF-8", // use UTF-8 because logfile must always be UTF-8
+                            new EncoderReplacementFallback( "(?)" ),
+                            new DecoderReplacementFallback( "(error)" ) ) );
                         using( SW )
                         {
                             if( show != null )

@@ -19,5 +19,32 @@ namespace LorveTro.Tests
             Assert.Equal(0, utils.TitleMatch("Rocky 2", "Rocky Three"));
             Assert.Equal(0, utils.TitleMatch("Rocky 2", "Rocky 3"));
         }
+
+        [Fact]
+        public void WildcardsOutsideBracketsMatchAnythingAndBracketedOnesThemselves()
+        {
+            Assert.True(utils.Match("Rocky 2", "rocky*", "full"));
+            Assert.False(utils.Match("axb", "a[*]b", "full"));
+        }
+
+        [Fact]
+        public void NamesEndingWithASpaceCompareWithoutError()
+        {
+            Assert.Equal(0, utils.NameMatch("John ", "Jane "));
+            Assert.False(float.IsNaN(utils.NameMatchLev("John ", "Jane ")));
+        }
+
+        [Fact]
+        public void UnescapeKeepsTheTextAfterTheLastEscape()
+        {
+            Assert.Equal("a b c", utils.UnescapeString("a%20b c"));
+            Assert.Equal("plain", utils.UnescapeString("plain"));
+        }
+
+        [Fact]
+        public void LogThatCannotBeOpenedIsSkipped()
+        {
+            new Utils("/no/such/folder/LorveTro++.log.txt").Log((UpdatedChannel)null, null, "Summary for update of ");
+        }
     }
 }
