@@ -513,7 +513,7 @@ namespace LorveTro
       downloader.Close();
       File.Delete(datPath);
 
-      log = File.ReadAllText(conf.ConfigIniLogPath + "wget.log");
+      if (File.Exists(logPath)) { log = File.ReadAllText(logPath); }
       if (log.Contains("ERROR")) { errormessage = "\nError downloading page: " + log.Substring(log.IndexOf("ERROR")).Trim(); }
       else if (log.Contains("unable to resolve host address")) { errormessage = "\nError downloading page: " + log.Substring(log.IndexOf("unable to resolve host address")).Trim(); }
       else if (log.Contains("Connection timed out")) { string s = log.Substring(log.LastIndexOf("try:"), 10); int t = s.IndexOf(": "); retries = int.Parse(s.Substring(t + 2, s.IndexOf(")") - t - 2)); s = retries.ToString(); errormessage = "\nConnection timed out, retried " + s + " time(s)"; }
@@ -603,7 +603,7 @@ namespace LorveTro
         downloader.Close();
         File.Delete(datPath);
 
-        log = File.ReadAllText(conf.ConfigIniLogPath + "wget.log");
+        if (File.Exists(logPath)) { log = File.ReadAllText(logPath); }
         if (log.Contains("ERROR")) { errormessage = "\nError downloading page: " + log.Substring(log.IndexOf("ERROR")).Trim(); }
         else if (log.Contains("unable to resolve host address")) { errormessage = "\nError downloading page: " + log.Substring(log.IndexOf("unable to resolve host address")).Trim(); }
         else if (log.Contains("Connection timed out")) { string s = log.Substring(log.LastIndexOf("try:"), 10); int t = s.IndexOf(": "); retries = int.Parse(s.Substring(t + 2, s.IndexOf(")") - t - 2)); s = retries.ToString(); errormessage = "\nConnection timed out, retried " + s + " time(s)"; }

@@ -96,6 +96,10 @@ namespace LorveTro.Tests
                 Assert.Contains("127.0.0.1:" + site.Port + "/show/2/", File.ReadAllText(site.Folder + "wget.log"));
                 Assert.Equal(44, site.Guide().SelectNodes("/tv/programme").Count);
                 Assert.Equal(2, site.Guide().SelectNodes("/tv/programme[@channel='One']/credits[director='Ken Lee']").Count);
+
+                File.Delete(site.Folder + "wget.exe");
+                System.Diagnostics.Process.Start("ln", "-s /bin/false " + site.Folder + "wget.exe").WaitForExit();
+                Assert.Contains("No Index Page data received from One", site.Run());
             }
         }
 
