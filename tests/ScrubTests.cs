@@ -28,10 +28,14 @@ namespace LorveTro.Tests
                 Assert.Equal("Silent Harbour", film.SelectSingleNode("title[@lang='nl']").InnerText);
 
                 File.AppendAllText(site.Folder + "tvsite.ini", "index_urlsubdetail {url|http://127.0.0.1:" + site.Port + "|<a class=\"title\" href=\"||\"|\">}\n"
-                    + "subdetail_titleoriginal.scrub {single(lang=de)|<h1 class=\"title\">||</h1>|</h1>}\n");
+                    + "subdetail_titleoriginal.scrub {single(lang=de)|<h1 class=\"title\">||</h1>|</h1>}\n"
+                    + "sort_by.modify {addstart(target=\"actor\")|7}\n");
+                site.Edit("tvsite.ini", "actor.modify {sort(string)}", "actor.modify {sort(int)}");
                 File.Delete(site.Folder + "guide.xml");
                 site.Run();
-                Assert.NotNull(site.Guide().SelectSingleNode("/tv/programme[@channel='One' and @start='" + Site.Time(0, "20:00") + "']/title[@lang='de']"));
+                film = site.Guide().SelectSingleNode("/tv/programme[@channel='One' and @start='" + Site.Time(0, "20:00") + "']");
+                Assert.NotNull(film.SelectSingleNode("title[@lang='de']"));
+                Assert.Equal(2, film.SelectNodes("credits/actor").Count);
             }
         }
 
