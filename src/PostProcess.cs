@@ -34,7 +34,7 @@ namespace LorveTro
         private string mdbreview = "";
         private string mdbplot = "";
         private string mdbdescription = "";
-        private string epgtitle =$"";
+        private string epgtitle = "";
         private string epgsubtitle = "";
         private string epgdescription = "";
         private string epgcredits = "";
@@ -169,7 +169,7 @@ namespace LorveTro
                                     bool inlocaldb = false;
                                     string[] localid = null;
                                     var prim = new PrimarySearch();
-                                    var originalshow = (XmlNode)selected.Selections[t][i];
+                                    var originalshow = selected.Selections[t][i];
                                     var urlsearchstring = prim.GetSearchStrings(originalshow, mdbini, t);
 
                                     var nowtitle = Program.utils.RemoveDiacritics(prim.Title);
@@ -451,7 +451,7 @@ namespace LorveTro
                             {
                                 mdbscrub = new MdbScrub();
                                 var update = new UpdateXmltv();
-                                var xntitle = (XmlNode)selected.NotSelected[su];
+                                var xntitle = selected.NotSelected[su];
                                 update.Update(xntitle, null, mdbrex);
                             }
                             // Write returns true on failure, so the messages below are the failure
@@ -516,13 +516,13 @@ namespace LorveTro
                         if (Xmltv != null)
                         {
 
-                            XmlNodeList xends = Xmltv.SelectNodes("//programme");
-                            foreach (XmlNode xend in xends)
+                            XmlNodeList xnprogrammes = Xmltv.SelectNodes("//programme");
+                            foreach (XmlNode xnprogramme in xnprogrammes)
                             {
                                 var update = new UpdateXmltv();
                                 // REX rewrites every programme. mdbscrub is whatever was left by
                                 // an MDB pass that ran earlier, or null if none ran.
-                                update.Update(xend, mdbscrub, rexconfig);
+                                update.Update(xnprogramme, mdbscrub, rexconfig);
                             }
                                 // Write returns true when the save fails.
                                 if (xmlSaver.Write(rexconfig.XmltvFile, Xmltv, false))
@@ -832,12 +832,12 @@ namespace LorveTro
                 Program.utils.Log("\n\nMDB Postprocessor result :\n");
                 Program.utils.Log("Mdb data found for " + m_matchedmovies + " out of " + m_selectedmovies + " Movies-candidates");
                 Program.utils.Log("Mdb data found for " + m_matchedseries + " out of " + m_selectedseries + " Series-candidates");
-                var le = Math.Round(elapsed.TotalSeconds, 2);
+                var seconds = Math.Round(elapsed.TotalSeconds, 2);
                 // When there are no matches this divides a double by zero and gives infinity
                 // without throwing. The value is only logged when matches exist.
-                var le1 = Math.Round((double.Parse(elapsed.TotalSeconds.ToString())) / ((m_matchedmovies + m_matchedseries)), 2);
+                var secondspershow = Math.Round(elapsed.TotalSeconds / ((m_matchedmovies + m_matchedseries)), 2);
                 if ((m_matchedmovies + m_matchedseries) > 0)
-                { Program.utils.Log("In " + le + " seconds  = " + le1 + " seconds/matched-show"); }
+                { Program.utils.Log("In " + seconds + " seconds  = " + secondspershow + " seconds/matched-show"); }
                 else { Program.utils.Log("In " + elapsed.ToString() + " seconds");}
                 if (m_nomatchmovies.Count > 0)
                 {
@@ -902,14 +902,13 @@ namespace LorveTro
                 // yyyyMMdd strings sort and compare in date order. Entries older than one month
                 // with more than one attempt are reset to today with one attempt.
                 var cutoff = DateTime.Now.AddMonths(-1).Date.ToString("yyyyMMdd");
-                XmlNode xnnom = xlmdb.SelectSingleNode("shows");
-                XmlNodeList xnsod = xlmdb.SelectNodes("//no-match[entry-date < '" + cutoff + "' and attempts > 1]");
-                foreach (XmlNode xds in xnsod)
+                XmlNodeList oldnomatches = xlmdb.SelectNodes("//no-match[entry-date < '" + cutoff + "' and attempts > 1]");
+                foreach (XmlNode nomatch in oldnomatches)
                 {
                     // ChildNodes[0] and [1] depend on the element order written by
                     // AddNoMatch2LocalMdb: entry-date, attempts, searchstring.
-                    xds.ChildNodes[0].InnerText = DateTime.Now.Date.ToString("yyyyMMdd");
-                    xds.ChildNodes[1].InnerText = "1";
+                    nomatch.ChildNodes[0].InnerText = DateTime.Now.Date.ToString("yyyyMMdd");
+                    nomatch.ChildNodes[1].InnerText = "1";
                 }
             }
 
@@ -923,7 +922,6 @@ namespace LorveTro
                 {
                     XmlElement nomatch = xlmdb.CreateElement("no-match");
                     xlmdb.DocumentElement.AppendChild(nomatch);
-                    var select = xn.Attributes["start"].Value.Substring(0, 8);
                     XmlElement entry_date = xlmdb.CreateElement("entry-date");
                     entry_date.InnerText = DateTime.Today.Date.ToString("yyyyMMdd");
                     nomatch.AppendChild(entry_date);
@@ -968,7 +966,6 @@ namespace LorveTro
                     Program.utils.Log("Added to Local DB");
                     XmlElement show = xlmdb.CreateElement("show");
                     xlmdb.DocumentElement.AppendChild(show);
-                    var select = xn.Attributes["start"].Value.Substring(0, 8);
                     XmlElement entry_date = xlmdb.CreateElement("entry-date");
                     entry_date.InnerText = DateTime.Today.Date.ToString("yyyyMMdd");
                     show.AppendChild(entry_date);
@@ -1411,15 +1408,15 @@ namespace LorveTro
                                     XmlNodeList xnActor = m_xnlmdb.SelectNodes("credits//actor");
                                     if (xnActor.Count != 0)
                                     {
-                                        var lenAc = new string[xnActor.Count];
+                                        var actors = new string[xnActor.Count];
                                         for (int a = 0; a < xnActor.Count; a++)
                                         {
-                                            lenAc[a] = xnActor[a].InnerText;
+                                            actors[a] = xnActor[a].InnerText;
                                         }
                                         float max = 0;
-                                        foreach (var lAc in lenAc)
+                                        foreach (var name in actors)
                                         {
-                                            match = Program.utils.NameMatchLev(m_actor, lAc);
+                                            match = Program.utils.NameMatchLev(m_actor, name);
                                             if (match > max)
                                             {
                                                 max = match;
@@ -1438,15 +1435,15 @@ namespace LorveTro
                                     XmlNodeList xnDirector = m_xnlmdb.SelectNodes("credits//director");
                                     if (xnDirector.Count != 0)
                                     {
-                                        var lenDi = new string[xnDirector.Count];
+                                        var directors = new string[xnDirector.Count];
                                         for (int d = 0; d < xnDirector.Count; d++)
                                         {
-                                            lenDi[d] = xnDirector[d].InnerText;
+                                            directors[d] = xnDirector[d].InnerText;
                                         }
                                         float max = 0;
-                                        foreach (var lAc in lenDi)
+                                        foreach (var name in directors)
                                         {
-                                            match = Program.utils.NameMatchLev(m_director, lAc);
+                                            match = Program.utils.NameMatchLev(m_director, name);
                                             if (match > max)
                                             {
                                                 max = match;
@@ -1983,13 +1980,13 @@ namespace LorveTro
                 get { return m_selections; }
             }
 
-            public Select(XmlDocument m_xmltv)
+            public Select(XmlDocument xmltv)
             {
 
                 Console.WriteLine("Selecting movie and serie candidates:");
                 Program.utils.Log("Selecting movie and serie candidates:");
 
-                XmlNodeList xnsprogramme = m_xmltv.SelectNodes("//programme");
+                XmlNodeList xnsprogramme = xmltv.SelectNodes("//programme");
                 int nsnotselected = 0;
                 var stopstart = new TimeSpan(0);
                 var mindifm = new TimeSpan(0, PostProcess.mdbconfig.MovieSelectDuration, 0);
@@ -1998,11 +1995,8 @@ namespace LorveTro
                 string[] moviecontains = PostProcess.mdbconfig.MovieSelectContains;
                 string[] movieoptions = PostProcess.mdbconfig.MovieSelectOptional;
                 string[] movieunselect = PostProcess.mdbconfig.MovieUnselect;
-                // The movie add-if list is read from the series setting. Neither add-if list is
-                // used further in this constructor.
-                string[] movieaddif = PostProcess.mdbconfig.SerieSelectAddIf;
                 var select = true;
-                int optionmatchpoints = 0;
+                int moviematchpoints = 0;
                 int imovies = 0;
                 var mindifs = new TimeSpan(0, PostProcess.mdbconfig.SerieSelectDuration, 0);
                 var sermin = PostProcess.mdbconfig.SerieSelectMinimum;
@@ -2010,9 +2004,8 @@ namespace LorveTro
                 string[] seriecontains = PostProcess.mdbconfig.SerieSelectContains;
                 string[] serieoptions = PostProcess.mdbconfig.SerieSelectOptional;
                 string[] serieunselect = PostProcess.mdbconfig.SerieUnselect;
-                string[] serieaddif = PostProcess.mdbconfig.SerieSelectAddIf;
                 var series = true;
-                int optionmatchpoints1 = 0;
+                int seriematchpoints = 0;
                 int iseries = 0;
                 var channelbefore = "";
                 foreach (XmlNode xnprogramme in xnsprogramme)
@@ -2035,7 +2028,7 @@ namespace LorveTro
                     {
                         if (PostProcess.mdbconfig.Movies2Select)
                         {
-                            optionmatchpoints = 0;
+                            moviematchpoints = 0;
                             select = true;
                             //-----------cleanup programme info --------------
                             var xninnerxml = xnprogramme.InnerXml.ToLower();
@@ -2078,12 +2071,11 @@ namespace LorveTro
                                     {
                                         select = false;
                                     }
-                                    else { optionmatchpoints += 1; }
+                                    else { moviematchpoints += 1; }
                                 }
                             }
                             if (select)
                             {
-                                var start = xnprogramme.Attributes["start"].Value;
                                 var mdstart = Program.utils.ConvertToTime(xnprogramme.Attributes["start"].Value, false);
                                 var mdstop = Program.utils.ConvertToTime(xnprogramme.Attributes["stop"].Value, false);
                                 // A programme shorter than the configured duration in minutes is
@@ -2103,12 +2095,12 @@ namespace LorveTro
                             }
                             if (select)
                             {
-                                optionmatchpoints += matches(movieoptions, xnprogramme);
+                                moviematchpoints += matches(movieoptions, xnprogramme);
                             }
                             // The minimum counts must-have and optional points together. With the
                             // default minimum of 2 and the single default must-have "title", one
                             // optional element is needed as well.
-                            if (optionmatchpoints >= movmin && select != false)
+                            if (moviematchpoints >= movmin && select != false)
                             {
                                 m_selectedmovies.Add(imovies, xnprogramme);
                                 imovies += 1;
@@ -2121,7 +2113,7 @@ namespace LorveTro
                         // programme never lands in both lists.
                         if (!select && PostProcess.mdbconfig.Series2Select)
                         {
-                            optionmatchpoints1 = 0;
+                            seriematchpoints = 0;
                             series = true;
                             //-----------cleanup programme info --------------
                             var xninnerxml = xnprogramme.InnerXml.ToLower();
@@ -2159,12 +2151,11 @@ namespace LorveTro
                                     {
                                         series = false;
                                     }
-                                    else { optionmatchpoints1 += 1; }
+                                    else { seriematchpoints += 1; }
                                 }
                             }
                             if (series)
                             {
-                                var start = xnprogramme.Attributes["start"].Value;
                                 var mdstart = Program.utils.ConvertToTime(xnprogramme.Attributes["start"].Value, false);
                                 var mdstop = Program.utils.ConvertToTime(xnprogramme.Attributes["stop"].Value, false);
                                 if (mdstop - mdstart < mindifs) { series = false; }
@@ -2179,9 +2170,9 @@ namespace LorveTro
                             }
                             if (series)
                             {
-                                optionmatchpoints1 += matches(serieoptions, xnprogramme);
+                                seriematchpoints += matches(serieoptions, xnprogramme);
                             }
-                            if (optionmatchpoints1 >= sermin)
+                            if (seriematchpoints >= sermin)
                             {
                                 if (series)
                                 {
@@ -2486,11 +2477,11 @@ namespace LorveTro
                     m_mdbdescription = xs[0].InnerText;
                     // Log previews are cut to 60 characters. Anything longer is cut and gets "
                     // ...." appended.
-                    int lom = 60;
+                    int previewlength = 60;
                     var add = "";
-                    if (m_mdbdescription.Length <= 60) { lom = m_mdbdescription.Length; }
+                    if (m_mdbdescription.Length <= previewlength) { previewlength = m_mdbdescription.Length; }
                     else { add = " ...."; }
-                    Program.utils.Log("Description = " + m_mdbdescription.Substring(0, lom) + add);
+                    Program.utils.Log("Description = " + m_mdbdescription.Substring(0, previewlength) + add);
                     Console.Write(".");
                 }
 
@@ -2553,22 +2544,22 @@ namespace LorveTro
                 if (xs.Count != 0)
                 {
                     m_mdbreview = xs[0].InnerText;
-                    int lom = 60;
+                    int previewlength = 60;
                     var add = "";
-                    if (m_mdbreview.Length <= 60) { lom = m_mdbreview.Length; }
+                    if (m_mdbreview.Length <= previewlength) { previewlength = m_mdbreview.Length; }
                     else { add = " ...."; }
-                    Program.utils.Log("Review = " + m_mdbreview.Substring(0, lom) + add);
+                    Program.utils.Log("Review = " + m_mdbreview.Substring(0, previewlength) + add);
                     Console.Write(".");
                 }
                 xs = xn.SelectNodes("plot");
                 if (xs.Count != 0)
                 {
                     m_mdbplot = xs[0].InnerText;
-                    int lom = 60;
+                    int previewlength = 60;
                     var add = "";
-                    if (m_mdbplot.Length <= 60) { lom = m_mdbplot.Length; }
+                    if (m_mdbplot.Length <= previewlength) { previewlength = m_mdbplot.Length; }
                     else { add = " ...."; }
-                    Program.utils.Log("Plot = " + m_mdbplot.Substring(0, lom) + add);
+                    Program.utils.Log("Plot = " + m_mdbplot.Substring(0, previewlength) + add);
                     Console.Write(".");
                 }
                 xs = xn.SelectNodes("icon");
@@ -2577,11 +2568,11 @@ namespace LorveTro
                     if (xs[0].Attributes["src"] != null)
                     {
                         m_mdbshowicon = xs[0].Attributes["src"].Value;
-                        int lom = 60;
+                        int previewlength = 60;
                         var add = "";
-                        if (m_mdbshowicon.Length <= 60) { lom = m_mdbshowicon.Length; }
+                        if (m_mdbshowicon.Length <= previewlength) { previewlength = m_mdbshowicon.Length; }
                         else { add = " ...."; }
-                        Program.utils.Log("Show Icon = " + m_mdbshowicon.Substring(0, lom) + add);
+                        Program.utils.Log("Show Icon = " + m_mdbshowicon.Substring(0, previewlength) + add);
                         Console.Write(".");
                     }
                 }
@@ -2871,11 +2862,11 @@ namespace LorveTro
                 }
                 if (m_mdbdescription != "")
                 {
-                    int lom = 60;
+                    int previewlength = 60;
                     var add = "";
-                    if (m_mdbdescription.Length <= 60) { lom = m_mdbdescription.Length; }
+                    if (m_mdbdescription.Length <= previewlength) { previewlength = m_mdbdescription.Length; }
                     else { add = " ...."; }
-                    Program.utils.Log("Description = " + m_mdbdescription.Substring(0, lom) + add);
+                    Program.utils.Log("Description = " + m_mdbdescription.Substring(0, previewlength) + add);
                     found = true;
                 }
                 if (m_mdbactor != "")
@@ -2911,29 +2902,29 @@ namespace LorveTro
                 }
                 if (m_mdbreview != "")
                 {
-                    int lom = 60;
+                    int previewlength = 60;
                     var add = "";
-                    if (m_mdbreview.Length <= 60) { lom = m_mdbreview.Length; }
+                    if (m_mdbreview.Length <= previewlength) { previewlength = m_mdbreview.Length; }
                     else { add = " ...."; }
-                    Program.utils.Log("Review = " + m_mdbreview.Substring(0, lom) + add);
+                    Program.utils.Log("Review = " + m_mdbreview.Substring(0, previewlength) + add);
                     found = true;
                 }
                 if (m_mdbplot != "")
                 {
-                    int lom = 60;
+                    int previewlength = 60;
                     var add = "";
-                    if (m_mdbplot.Length <= 60) { lom = m_mdbplot.Length; }
+                    if (m_mdbplot.Length <= previewlength) { previewlength = m_mdbplot.Length; }
                     else { add = " ...."; }
-                    Program.utils.Log("Plot = " + m_mdbplot.Substring(0, lom) + add);
+                    Program.utils.Log("Plot = " + m_mdbplot.Substring(0, previewlength) + add);
                     found = true;
                 }
                 if (m_mdbshowicon != "")
                 {
-                    int lom = 60;
+                    int previewlength = 60;
                     var add = "";
-                    if (m_mdbshowicon.Length <= 60) { lom = m_mdbshowicon.Length; }
+                    if (m_mdbshowicon.Length <= previewlength) { previewlength = m_mdbshowicon.Length; }
                     else { add = " ...."; }
-                    Program.utils.Log("ShowIcon = " + m_mdbshowicon.Substring(0, lom) + add);
+                    Program.utils.Log("ShowIcon = " + m_mdbshowicon.Substring(0, previewlength) + add);
                     found = true;
                 }
                 if (!found)
@@ -3205,10 +3196,10 @@ namespace LorveTro
                                         {
                                             cred=Program.utils.RemoveNoNameComponents(xncrd.InnerText);
                                         }
-                                        var mehr = m_mdbdirector.Split('|');
+                                        var names = m_mdbdirector.Split('|');
                                         float maxm = 0;
                                         float match;
-                                        foreach (var m1 in mehr)
+                                        foreach (var m1 in names)
                                         {
                                             match = Program.utils.NameMatchLev(m1, cred);
                                             if (match > maxm)
@@ -3251,10 +3242,10 @@ namespace LorveTro
                                             actr = Program.utils.RemoveNoNameComponents(xnra.InnerText);
                                         }
 
-                                        var mehr = m_mdbactor.Split('|');
+                                        var names = m_mdbactor.Split('|');
                                         float maxm = 0;
                                         float match;
-                                        foreach (var m1 in mehr)
+                                        foreach (var m1 in names)
                                         {
                                             match = Program.utils.NameMatchLev(m1, actr);
                                             if (match > maxm)
@@ -3689,7 +3680,7 @@ namespace LorveTro
                 }
                 else
                 {
-                    bool runmdb=false;
+                    bool runrex=false;
                     string yn;
                     foreach (var pp in Program.config.PostProcess)
                     {
@@ -3702,12 +3693,12 @@ namespace LorveTro
                             // only reported when REX was enabled.
                             if(yn.StartsWith("y") || yn == "true" || yn == "on")
                             {
-                                runmdb = true;
+                                runrex = true;
                             }
                         }
                     }
                     pass = false;
-                    if (runmdb)
+                    if (runrex)
                     {
                         utils.Log("\nREX config file - " + Path + " - doesn't exist");
                         utils.Log("Check filename and location!");
@@ -3799,7 +3790,7 @@ namespace LorveTro
                 if (tryNodes.Count != 0)
                 {
                     int i = 0;
-                    string tryF;
+                    string template;
                     string argum;
                     int ind1;
                     bool single;
@@ -3810,16 +3801,16 @@ namespace LorveTro
                         // become real control characters. Escaped quotes and braces are swapped
                         // for the placeholder words sreal, lreal and rreal so the split further
                         // down does not treat them as delimiters.
-                        tryF = xn.InnerText.Replace("\\n", "\n").Replace("\\t", "\t").Replace("\\r", "\r").Replace("\\b", "\b");
-                        tryF = tryF.Replace("\\'", "sreal").Replace("\\{", "lreal").Replace("\\}", "rreal");
+                        template = xn.InnerText.Replace("\\n", "\n").Replace("\\t", "\t").Replace("\\r", "\r").Replace("\\b", "\b");
+                        template = template.Replace("\\'", "sreal").Replace("\\{", "lreal").Replace("\\}", "rreal");
                         // Each brace gets a marker word inside it so it still acts as a split
                         // point but can be put back afterwards. For example, "{x}" becomes
                         // "{lcurlxrcurl}", which splits into "lcurlxrcurl" and is later restored
                         // to "{x}".
-                        tryF = tryF.Replace("{", "{lcurl").Replace("}", "rcurl}");
+                        template = template.Replace("{", "{lcurl").Replace("}", "rcurl}");
                         // An empty template is turned into one space so the split below still
                         // produces a slot for it. That slot is blanked again after the split.
-                        if (tryF == "") { tryF = " "; }
+                        if (template == "") { template = " "; }
                         argum = " ";
                         if (xn.Attributes[argumenttype] != null) { argum = xn.Attributes[argumenttype].Value; }
                         ind1 = 0;
@@ -3830,21 +3821,21 @@ namespace LorveTro
                         // quote that was part of the text.
                         while (ind1 != -1)
                         {
-                            ind1 = tryF.IndexOf("\'", ind1);
+                            ind1 = template.IndexOf("\'", ind1);
                             if (ind1 != -1)
                             {
 
                                     if (single == true)
                                     {
                                         single = false;
-                                        tryF = tryF.Insert(ind1 + 1, "?!?");
+                                        template = template.Insert(ind1 + 1, "?!?");
                                         ind1 += 3;
 
                                     }
                                     else
                                     {
                                         single = true;
-                                        tryF = tryF.Insert(ind1, "?!?");
+                                        template = template.Insert(ind1, "?!?");
                                         ind1 += 4;
                                     }
 
@@ -3853,21 +3844,21 @@ namespace LorveTro
                         // The attribute value (or a single space) goes in front, followed by a
                         // quote. This makes newStr[0] the attribute argument and newStr[1] the
                         // first template piece.
-                        tryF = argum + "'" + tryF;
+                        template = argum + "'" + template;
 
                         // RemoveEmptyEntries means at least two pieces are needed. The attribute
                         // prefix and the placeholder space added for an empty template make sure
                         // there are always two.
-                        newStr = tryF.Split(new char[] { '\'', '{', '}' }, StringSplitOptions.RemoveEmptyEntries);
+                        newStr = template.Split(new char[] { '\'', '{', '}' }, StringSplitOptions.RemoveEmptyEntries);
                         // Slots 0 and 1 that hold only the placeholder space go back to empty
                         // strings, so a missing attribute or empty template reads as "".
                         if (newStr[0] == " ") { newStr[0] = ""; }
                         if (newStr[1] == " ") { newStr[1] = ""; }
 
                         ind1 = 0;
-                        foreach (string bhg in newStr)
+                        foreach (string piece in newStr)
                         {
-                            newStr[ind1] = bhg.Replace("?!?", "\'")
+                            newStr[ind1] = piece.Replace("?!?", "\'")
                                                .Replace("lcurl", "{")
                                                .Replace("rcurl", "}");
                             ind1++;
@@ -4365,12 +4356,12 @@ namespace LorveTro
                 if (File.Exists(Path))
                 {
 
-                    string stry = System.IO.File.ReadAllText(Path);
+                    string initext = System.IO.File.ReadAllText(Path);
 
                     string txtvar;
                     var loops = false;
-                    StringReader stryr = new StringReader(stry);
-                    while ((txtvar = stryr.ReadLine()) != null)
+                    StringReader inireader = new StringReader(initext);
+                    while ((txtvar = inireader.ReadLine()) != null)
                     {
                         // Everything from the last '}' onward is dropped, so the line ends inside
                         // the braces.
