@@ -88,8 +88,7 @@ namespace LorveTro
             username = credentials.Split(new char[] { ',', ':' })[0];
             if (header.Contains(",") || header.Contains(":"))
             {
-              string credentials2 = header.Split('=')[1];
-              password = credentials2.Split(new char[] { ',', ':' })[1];
+              password = credentials.Split(new char[] { ',', ':' })[1];
             }
           }
         }
@@ -450,14 +449,14 @@ namespace LorveTro
 
       int retry  = conf.Retry;
       string Retry = retry.ToString();
-      if (siteini.Retry != 0) { int retry2 = siteini.Retry; Retry = retry2.ToString(); }
+      if (siteini.Retry != 0) { Retry = siteini.Retry.ToString(); }
 
       string datPath = conf.ConfigIniLogPath + "wget.dat";
       string logPath = conf.ConfigIniLogPath + "wget.log";
 
       int timeout = conf.TimeOut;
       string timeOut = timeout.ToString();
-      if (siteini.TimeOut != 0) { int timeout2 = siteini.TimeOut; timeOut = timeout2.ToString(); }
+      if (siteini.TimeOut != 0) { timeOut = siteini.TimeOut.ToString(); }
 
       string proxy = conf.Proxy;
       if (proxy == "automatic")
@@ -544,14 +543,14 @@ namespace LorveTro
   
         int retry  = conf.Retry;
         string Retry = retry.ToString();
-        if (siteini.Retry != 0) { int retry2 = siteini.Retry; Retry = retry2.ToString(); }
+        if (siteini.Retry != 0) { Retry = siteini.Retry.ToString(); }
 
         string datPath = conf.ConfigIniLogPath + "wget.dat";
         string logPath = conf.ConfigIniLogPath + "wget.log";
 
         int timeout = conf.TimeOut;
         string timeOut = timeout.ToString();
-        if (siteini.TimeOut != 0) { int timeout2 = siteini.TimeOut; timeOut = timeout2.ToString(); }
+        if (siteini.TimeOut != 0) { timeOut = siteini.TimeOut.ToString(); }
 
         string proxy = conf.Proxy;
         if (proxy == "automatic")

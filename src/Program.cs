@@ -54,8 +54,8 @@ namespace LorveTro
                 if (!args[0].EndsWith(Path.DirectorySeparatorChar.ToString())) { args[0] += Path.DirectorySeparatorChar.ToString(); }
                 if (Directory.Exists(args[0]))
                 {
-                    ConfigIniLogPath = args[0].ToString();
-                    config = new Config(args[0].ToString(), NameVersion, Author, JobStart);
+                    ConfigIniLogPath = args[0];
+                    config = new Config(args[0], NameVersion, Author, JobStart);
                     utils = new Utils(config, false);
                 }
                 else
@@ -463,11 +463,11 @@ namespace LorveTro
                                                 // later
                                                 if (hassubpages && !strIndex.Contains(subpagetest))
                                                 {
-                                                    Console.Write(""); strIndexPages += strIndex;
+                                                    strIndexPages += strIndex;
                                                 }
                                                 if (Chan.ScrubStrings.IndexSiteId != null)
                                                 {
-                                                    Console.Write(""); if (!hassubpages) { strIndexPages += strIndex; }
+                                                    if (!hassubpages) { strIndexPages += strIndex; }
                                                     if (pc == 0 && subpageurlcount == 0 && Chan.ScrubStrings.IndexSiteId != null)
                                                     {
                                                         Scrub tmpscrub = new Scrub(config, Chan, false);
@@ -587,7 +587,7 @@ namespace LorveTro
             // load.
             if (config.PostProcess[0] != null)
             {
-                PostProcess myPostprocess = new PostProcess(config.PostProcess);
+                new PostProcess(config.PostProcess);
                 runninggrab = false;
             }
 
@@ -607,7 +607,6 @@ namespace LorveTro
             {
                 progNode.ParentNode.RemoveChild(progNode);
             }
-            xc.SelectNodes("/channel/programme");
 
             // Import new programme entries
             XmlNodeList xn = xtarget.XTarget.SelectNodes("/tv/programme[@channel = \"" + xmltv_id + "\"]");
@@ -618,7 +617,6 @@ namespace LorveTro
                 XmlNode add_node = xc.ImportNode(node, deep: true);
                 xc.DocumentElement.AppendChild(add_node);
             }
-            xc.SelectNodes("/channel/programme");
 
             // Refresh memory model
             xsource.XChannels[xmltv_id] = xc;
@@ -1144,8 +1142,8 @@ namespace LorveTro
                     }
 
                     // new optional feature to exclude certain or include only certain titles
-                    string skipstring_ind_title = scrubber.IndexTitle;
-                    if (skipstring_ind_title == "") { skipit = true; UpdatedChan.Crap++; skipstring = "show without a title at " + starttimestring; }
+                    string indextitle = scrubber.IndexTitle;
+                    if (indextitle == "") { skipit = true; UpdatedChan.Crap++; skipstring = "show without a title at " + starttimestring; }
 
                     if (Chan.Excludes != null)
                     {
@@ -1153,14 +1151,14 @@ namespace LorveTro
                         {
                             // Matching is a substring match that ignores case. Any exclude word
                             // drops the show, and every include word must be present in the title.
-                            if (skipstring_ind_title.ToLower().Contains(ex.ToLower())) { skipit = true; UpdatedChan.Crap++; skipstring = "; showtitle contains " + ex; }
+                            if (indextitle.ToLower().Contains(ex.ToLower())) { skipit = true; UpdatedChan.Crap++; skipstring = "; showtitle contains " + ex; }
                         }
                     }
                     if (Chan.Includes != null)
                     {
                         foreach (string inc in Chan.Includes)
                         {
-                            if (!skipstring_ind_title.ToLower().Contains(inc.ToLower())) { skipit = true; UpdatedChan.Crap++; skipstring = "; showtitle doesn't contain " + inc; }
+                            if (!indextitle.ToLower().Contains(inc.ToLower())) { skipit = true; UpdatedChan.Crap++; skipstring = "; showtitle doesn't contain " + inc; }
                         }
                     }
 
@@ -1181,10 +1179,10 @@ namespace LorveTro
                     {
                         // Check for too short shows ...
                         if (skipshort != TimeSpan.FromMinutes(0) && showstop - showstart <= skipshort && skipit == false)
-                        { skipit = true; UpdatedChan.Crap++; skipstring = "show shorter than " + skipshort.Minutes.ToString() + " minute(s) at " + starttimestring + " title " + skipstring_ind_title; }
+                        { skipit = true; UpdatedChan.Crap++; skipstring = "show shorter than " + skipshort.Minutes.ToString() + " minute(s) at " + starttimestring + " title " + indextitle; }
                         // ... and for too long shows
                         if (showstop - showstart >= skip)
-                        { skipit = true; UpdatedChan.Crap++; skipstring = "show longer than " + skip.Hours.ToString() + " hour(s) at " + starttimestring + " title " + skipstring_ind_title; }
+                        { skipit = true; UpdatedChan.Crap++; skipstring = "show longer than " + skip.Hours.ToString() + " hour(s) at " + starttimestring + " title " + indextitle; }
                     }
 
                     //------------- Apply global options first -----------------------
@@ -1240,7 +1238,7 @@ namespace LorveTro
                                 Chan.forwardlookingdstswitched = true; Chan.timeoffsetswitched = cacheStarttime.Substring(14);
 
                                 utils.Log("\nComing 'Day-Light-Saving-Time' change!"); utils.Log("Time-Offset change for all shows after starttime " + cacheStarttime);
-                                utils.Log("Starting with show : " + skipstring_ind_title + " at local time " + dsttime.ToString("dd/MM/yyyy HH:mm") + "\n");
+                                utils.Log("Starting with show : " + indextitle + " at local time " + dsttime.ToString("dd/MM/yyyy HH:mm") + "\n");
                             }
 
                             // also check on endtime ... only change if starttime has not initiated it
@@ -1264,7 +1262,7 @@ namespace LorveTro
                                 Chan.forwardlookingdstswitched = true; Chan.timeoffsetswitched = cacheStoptime.Substring(14);
 
                                 utils.Log("\nComing 'Day-Light-Saving-Time' change!"); utils.Log("Time-Offset change for all shows after stoptime " + cacheStoptime);
-                                utils.Log("Starting with show : " + skipstring_ind_title + " at local time " + dsttime.ToString("dd/MM/yyyy HH:mm") + "\n");
+                                utils.Log("Starting with show : " + indextitle + " at local time " + dsttime.ToString("dd/MM/yyyy HH:mm") + "\n");
                             }
                         }
                         else
@@ -1311,7 +1309,7 @@ namespace LorveTro
                             for (int k = 0; k < headshows.Count; k++)
                             {
                                 cacheShowtitle = headshows[k].SelectSingleNode("title[@lang = '" + language + "']").InnerText;
-                                double matchvalue = utils.TitleMatch(cacheShowtitle, skipstring_ind_title);
+                                double matchvalue = utils.TitleMatch(cacheShowtitle, indextitle);
 
                                 if (matchvalue > titlematch)
                                 {
@@ -1331,15 +1329,15 @@ namespace LorveTro
                         // Only the part before the first colon is compared. This way a series
                         // title followed by ": episode name" still matches its stored version.
                         cacheShowtitle = cacheShowtitle.Split(':')[0];
-                        skipstring_ind_title = skipstring_ind_title.Split(':')[0];
+                        indextitle = indextitle.Split(':')[0];
 
                         // A "(?)" or "(!)" marker in either title forces a rebuild even if the
                         // titles match. "(?)" is added further down when a detail page gave no
                         // title, so such shows are fetched again on later runs.
                         if (cacheShowtitle.Contains("(?)") || cacheShowtitle.Contains("(!)")) { forced = true; }
-                        if (skipstring_ind_title.Contains("(?)") || skipstring_ind_title.Contains("(!)")) { forced = true; }
+                        if (indextitle.Contains("(?)") || indextitle.Contains("(!)")) { forced = true; }
 
-                        titlematch = utils.TitleMatch(cacheShowtitle, skipstring_ind_title);
+                        titlematch = utils.TitleMatch(cacheShowtitle, indextitle);
 
                         // The threshold comes from the site configuration. With a threshold of 0,
                         // any stored show at this start counts as the same show unless it is
@@ -1467,7 +1465,7 @@ namespace LorveTro
                                 string aftertitle = afteredge["title"].InnerText;    // considers no language here, 1 language per site
                                 show.Replaces[0] = "Added before - start = " + afterstart + " stop = " + afterstop + " title = " + aftertitle;
 
-                                summary.NbrOfUpdates++; UpdatedChan.Gabs++; UpdatedChan.Shows++;
+                                summary.NbrOfUpdates++; UpdatedChan.Gaps++; UpdatedChan.Shows++;
                             }
                         }
                         else
@@ -1654,14 +1652,14 @@ namespace LorveTro
                                 strShowPageSub = strShowPageSub?.Replace("|", "!??!");
 
                                 scrubber.ScrubShowDetails(strShowPageIndex, Chan.ScrubStrings); // scrub the specific programme detail info
-                                string sds = scrubber.UrlSub;
-                                if (sds != "")
+                                string subdetailurl = scrubber.UrlSub;
+                                if (subdetailurl != "")
                                 {
                                     if (!config.Mode.Contains("w") && Chan.ScrubStrings.GrabEngine != "wget")
-                                    { strShowPageSub = Grabber.FetchHtmlPage(new string[] { sds }, "subdetail", Chan.ScrubStrings, "", config, utils); }
+                                    { strShowPageSub = Grabber.FetchHtmlPage(new string[] { subdetailurl }, "subdetail", Chan.ScrubStrings, "", config, utils); }
                                     else
                                     {
-                                        strShowPageSub = Grabber.FetchHtmlPageWithWget(sds, false, Chan.ScrubStrings, "", config, "nobat");
+                                        strShowPageSub = Grabber.FetchHtmlPageWithWget(subdetailurl, false, Chan.ScrubStrings, "", config, "nobat");
                                     }
                                 }
                                 if (strShowPageSub != null) { scrubber.ScrubSubDetails(strShowPageSub, Chan.ScrubStrings); } // scrub the specific programme detail info
@@ -1804,9 +1802,9 @@ namespace LorveTro
                             int m = 0;
                             int mm = 0;
                             // since we can't predict the category number, we have to make a collection dynamically
-                            foreach (string gsemi in seps)
+                            foreach (string part in seps)
                             {
-                                if (gsemi != "")
+                                if (part != "")
                                 {
                                     bool isdupl = false;
                                     // A category is skipped if it equals one already stored, and
@@ -1817,12 +1815,12 @@ namespace LorveTro
                                     {
                                         for (int mh = 0; mh < show.Category.Count; mh++)
                                         {
-                                            if (gsemi == show.Category[mh]) { isdupl = true; }
+                                            if (part == show.Category[mh]) { isdupl = true; }
                                         }
                                     }
                                     if (!isdupl)
                                     {
-                                        show.Category[mm] = utils.stripNonValidXMLCharacters(gsemi.Trim());
+                                        show.Category[mm] = utils.stripNonValidXMLCharacters(part.Trim());
                                         mm++;
                                     }
                                     m++;
@@ -1836,11 +1834,11 @@ namespace LorveTro
                             string semitemp = scrubber.IndexDirector + "|" + scrubber.Director + "|" + scrubber.SubdetailDirector;
                             string[] seps = semitemp.Split('|');
                             int m = 0;
-                            foreach (string gsemi in seps)
+                            foreach (string part in seps)
                             {
-                                if (gsemi != "")
+                                if (part != "")
                                 {
-                                    show.Directors[m] = utils.stripNonValidXMLCharacters(gsemi.Trim());
+                                    show.Directors[m] = utils.stripNonValidXMLCharacters(part.Trim());
                                     m++;
                                 }
                             }
@@ -1850,11 +1848,11 @@ namespace LorveTro
                             string semitemp = scrubber.IndexActor + "|" + scrubber.Actor + "|" + scrubber.SubdetailActor;
                             string[] seps = semitemp.Split('|');
                             int m = 0;
-                            foreach (string gsemi in seps)
+                            foreach (string part in seps)
                             {
-                                if (gsemi != "")
+                                if (part != "")
                                 {
-                                    show.Actors[m] = utils.stripNonValidXMLCharacters(gsemi.Trim());
+                                    show.Actors[m] = utils.stripNonValidXMLCharacters(part.Trim());
                                     m++;
                                 }
                             }
@@ -1864,11 +1862,11 @@ namespace LorveTro
                             string semitemp = scrubber.IndexPresenter + "|" + scrubber.Presenter + "|" + scrubber.SubdetailPresenter;
                             string[] seps = semitemp.Split('|');
                             int m = 0;
-                            foreach (string gsemi in seps)
+                            foreach (string part in seps)
                             {
-                                if (gsemi != "")
+                                if (part != "")
                                 {
-                                    show.Presenters[m] = utils.stripNonValidXMLCharacters(gsemi.Trim());
+                                    show.Presenters[m] = utils.stripNonValidXMLCharacters(part.Trim());
                                     m++;
                                 }
                             }
@@ -1879,11 +1877,11 @@ namespace LorveTro
                             string temp = scrubber.IndexProducer + "|" + scrubber.Producer + "|" + scrubber.SubdetailProducer;
                             string[] seps = temp.Split('|');
                             int m = 0;
-                            foreach (string gstemp in seps)
+                            foreach (string part in seps)
                             {
-                                if (gstemp != "")
+                                if (part != "")
                                 {
-                                    show.Producers[m] = utils.stripNonValidXMLCharacters(gstemp.Trim());
+                                    show.Producers[m] = utils.stripNonValidXMLCharacters(part.Trim());
                                     m++;
                                 }
                             }
@@ -1894,11 +1892,11 @@ namespace LorveTro
                             string temp = scrubber.IndexWriter + "|" + scrubber.Writer + "|" + scrubber.SubdetailWriter;
                             string[] seps = temp.Split('|');
                             int m = 0;
-                            foreach (string gstemp in seps)
+                            foreach (string part in seps)
                             {
-                                if (gstemp != "")
+                                if (part != "")
                                 {
-                                    show.Writers[m] = utils.stripNonValidXMLCharacters(gstemp.Trim());
+                                    show.Writers[m] = utils.stripNonValidXMLCharacters(part.Trim());
                                     m++;
                                 }
                             }
@@ -1909,11 +1907,11 @@ namespace LorveTro
                             string temp = scrubber.IndexComposer + "|" + scrubber.Composer + "|" + scrubber.SubdetailComposer;
                             string[] seps = temp.Split('|');
                             int m = 0;
-                            foreach (string gstemp in seps)
+                            foreach (string part in seps)
                             {
-                                if (gstemp != "")
+                                if (part != "")
                                 {
-                                    show.Composers[m] = utils.stripNonValidXMLCharacters(gstemp.Trim());
+                                    show.Composers[m] = utils.stripNonValidXMLCharacters(part.Trim());
                                     m++;
                                 }
                             }
@@ -1924,11 +1922,11 @@ namespace LorveTro
                             string temp = scrubber.IndexCommentator + "|" + scrubber.Commentator + "|" + scrubber.SubdetailCommentator;
                             string[] seps = temp.Split('|');
                             int m = 0;
-                            foreach (string gstemp in seps)
+                            foreach (string part in seps)
                             {
-                                if (gstemp != "")
+                                if (part != "")
                                 {
-                                    show.Commentators[m] = utils.stripNonValidXMLCharacters(gstemp.Trim());
+                                    show.Commentators[m] = utils.stripNonValidXMLCharacters(part.Trim());
                                     m++;
                                 }
                             }
@@ -1942,11 +1940,11 @@ namespace LorveTro
                             string[] seps1 = tempicon.Split('|');
                             int m = 0;
                             int m1 = 0;
-                            foreach (string gstemp in seps)
+                            foreach (string part in seps)
                             {
-                                if (gstemp != "")
+                                if (part != "")
                                 {
-                                    show.RatingValue[m] = utils.stripNonValidXMLCharacters(gstemp.Trim());
+                                    show.RatingValue[m] = utils.stripNonValidXMLCharacters(part.Trim());
                                     // Icons line up with ratings by position in the raw split,
                                     // empty parts included. A rating from the detail source
                                     // therefore takes the icon at the same position in the detail
@@ -2029,7 +2027,7 @@ namespace LorveTro
             {
                 // The time per update is printed only when something was changed and time was
                 // recorded. Seconds are cut to at most four characters, for example "1.23".
-                if (utils.tsTimePerUpdate.TotalSeconds > 0 && UpdatedChan.Added2Begin + UpdatedChan.Added2End + UpdatedChan.Gabs + UpdatedChan.Changed > 0)
+                if (utils.tsTimePerUpdate.TotalSeconds > 0 && UpdatedChan.Added2Begin + UpdatedChan.Added2End + UpdatedChan.Gaps + UpdatedChan.Changed > 0)
                 {
                     string secondsperupdate = utils.tsTimePerUpdate.TotalSeconds.ToString();
                     Console.WriteLine("\n" + secondsperupdate.Substring(0, Math.Min(4, secondsperupdate.Length)) + " sec/update");
@@ -2048,7 +2046,7 @@ namespace LorveTro
             utils.Log(UpdatedChan, null, "\n   Summary for update of ");
 
             // indicate channel change occured
-            return (UpdatedChan.Gabs + UpdatedChan.Changed + UpdatedChan.Added2Begin + UpdatedChan.Added2End) > 0;
+            return (UpdatedChan.Gaps + UpdatedChan.Changed + UpdatedChan.Added2Begin + UpdatedChan.Added2End) > 0;
         }
     } // Class
 }

@@ -569,22 +569,22 @@ namespace LorveTro
 
             //  Scrub temp items
             ElementName = "index_temp_1";
-            m_indextemp_1 = GetMultiElement(index, scrubstrings.IndexScratch1);
+            m_indextemp_1 = GetMultiElement(index, scrubstrings.IndexTemp_1);
 
             ElementName = "index_temp_2";
-            m_indextemp_2 = GetMultiElement(index, scrubstrings.IndexScratch2);
+            m_indextemp_2 = GetMultiElement(index, scrubstrings.IndexTemp_2);
 
             ElementName = "index_temp_3";
-            m_indextemp_3 = GetMultiElement(index, scrubstrings.IndexScratch3);
+            m_indextemp_3 = GetMultiElement(index, scrubstrings.IndexTemp_3);
 
             ElementName = "index_temp_4";
-            m_indextemp_4 = GetMultiElement(index, scrubstrings.IndexScratch4);
+            m_indextemp_4 = GetMultiElement(index, scrubstrings.IndexTemp_4);
 
             ElementName = "index_temp_5";
-            m_indextemp_5 = GetMultiElement(index, scrubstrings.IndexScratch5);
+            m_indextemp_5 = GetMultiElement(index, scrubstrings.IndexTemp_5);
 
             ElementName = "index_temp_6";
-            m_indextemp_6 = GetMultiElement(index, scrubstrings.IndexScratch6);
+            m_indextemp_6 = GetMultiElement(index, scrubstrings.IndexTemp_6);
 
             // now do the scrubbing for bit and pieces
             if (scrubstrings.Operations.Count > 0)
@@ -791,22 +791,22 @@ namespace LorveTro
 
             // Scrub temp items
             ElementName = "index_temp_1";
-            m_indextemp_1 = GetMultiElement(indexshow, scrubstrings.IndexScratch1);
+            m_indextemp_1 = GetMultiElement(indexshow, scrubstrings.IndexTemp_1);
 
             ElementName = "index_temp_2";
-            m_indextemp_2 = GetMultiElement(indexshow, scrubstrings.IndexScratch2);
+            m_indextemp_2 = GetMultiElement(indexshow, scrubstrings.IndexTemp_2);
 
             ElementName = "index_temp_3";
-            m_indextemp_3 = GetMultiElement(indexshow, scrubstrings.IndexScratch3);
+            m_indextemp_3 = GetMultiElement(indexshow, scrubstrings.IndexTemp_3);
 
             ElementName = "index_temp_4";
-            m_indextemp_4 = GetMultiElement(indexshow, scrubstrings.IndexScratch4);
+            m_indextemp_4 = GetMultiElement(indexshow, scrubstrings.IndexTemp_4);
 
             ElementName = "index_temp_5";
-            m_indextemp_5 = GetMultiElement(indexshow, scrubstrings.IndexScratch5);
+            m_indextemp_5 = GetMultiElement(indexshow, scrubstrings.IndexTemp_5);
 
             ElementName = "index_temp_6";
-            m_indextemp_6 = GetMultiElement(indexshow, scrubstrings.IndexScratch6);
+            m_indextemp_6 = GetMultiElement(indexshow, scrubstrings.IndexTemp_6);
 
             // now do the scrubbing for bit and pieces
             if (scrubstrings.Operations.Count > 0)

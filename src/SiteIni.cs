@@ -214,12 +214,12 @@ namespace LorveTro
         public Dictionary<int, string[]> IndexSubtitles { get { return m_indexsubtitles; } }
         public Dictionary<int, string[]> IndexPremiere { get { return m_indexpremiere; } }
         public Dictionary<int, string[]> IndexPreviousShown { get { return m_indexpreviousshown; } }
-        public Dictionary<int, string[]> IndexScratch1 { get { return m_indextemp_1; } }
-        public Dictionary<int, string[]> IndexScratch2 { get { return m_indextemp_2; } }
-        public Dictionary<int, string[]> IndexScratch3 { get { return m_indextemp_3; } }
-        public Dictionary<int, string[]> IndexScratch4 { get { return m_indextemp_4; } }
-        public Dictionary<int, string[]> IndexScratch5 { get { return m_indextemp_5; } }
-        public Dictionary<int, string[]> IndexScratch6 { get { return m_indextemp_6; } }
+        public Dictionary<int, string[]> IndexTemp_1 { get { return m_indextemp_1; } }
+        public Dictionary<int, string[]> IndexTemp_2 { get { return m_indextemp_2; } }
+        public Dictionary<int, string[]> IndexTemp_3 { get { return m_indextemp_3; } }
+        public Dictionary<int, string[]> IndexTemp_4 { get { return m_indextemp_4; } }
+        public Dictionary<int, string[]> IndexTemp_5 { get { return m_indextemp_5; } }
+        public Dictionary<int, string[]> IndexTemp_6 { get { return m_indextemp_6; } }
         public Dictionary<int, string[]> IndexSiteChannel { get { return m_indexsitechannel; } }
         public Dictionary<int, string[]> IndexSiteId { get { return m_indexsiteid; } }
         public string[] IndexSiteChannelAllocs { get { return m_indexsitechannelallocs; } }
@@ -293,12 +293,12 @@ namespace LorveTro
         public Dictionary<int, string[]> Subtitles { get { return m_subtitles; } }
         public Dictionary<int, string[]> Premiere { get { return m_premiere; } }
         public Dictionary<int, string[]> PreviousShown { get { return m_previousshown; } }
-        public Dictionary<int, string[]> Scratch1 { get { return m_temp_1; } }
-        public Dictionary<int, string[]> Scratch2 { get { return m_temp_2; } }
-        public Dictionary<int, string[]> Scratch3 { get { return m_temp_3; } }
-        public Dictionary<int, string[]> Scratch4 { get { return m_temp_4; } }
-        public Dictionary<int, string[]> Scratch5 { get { return m_temp_5; } }
-        public Dictionary<int, string[]> Scratch6 { get { return m_temp_6; } }
+        public Dictionary<int, string[]> Temp_1 { get { return m_temp_1; } }
+        public Dictionary<int, string[]> Temp_2 { get { return m_temp_2; } }
+        public Dictionary<int, string[]> Temp_3 { get { return m_temp_3; } }
+        public Dictionary<int, string[]> Temp_4 { get { return m_temp_4; } }
+        public Dictionary<int, string[]> Temp_5 { get { return m_temp_5; } }
+        public Dictionary<int, string[]> Temp_6 { get { return m_temp_6; } }
 
         public string[] SubdetailUrl { get { return m_urlsubdetail; } }
         public string[] SubdetailUrlHeaders { get { return m_urlsubdetailheaders; } }
@@ -357,12 +357,12 @@ namespace LorveTro
         public Dictionary<int, string[]> SubdetailSubtitles { get { return m_subdetailsubtitles; } }
         public Dictionary<int, string[]> SubdetailPremiere { get { return m_subdetailpremiere; } }
         public Dictionary<int, string[]> SubdetailPreviousShown { get { return m_subdetailpreviousshown; } }
-        public Dictionary<int, string[]> SubdetailScratch1 { get { return m_subdetailtemp_1; } }
-        public Dictionary<int, string[]> SubdetailScratch2 { get { return m_subdetailtemp_2; } }
-        public Dictionary<int, string[]> SubdetailScratch3 { get { return m_subdetailtemp_3; } }
-        public Dictionary<int, string[]> SubdetailScratch4 { get { return m_subdetailtemp_4; } }
-        public Dictionary<int, string[]> SubdetailScratch5 { get { return m_subdetailtemp_5; } }
-        public Dictionary<int, string[]> SubdetailScratch6 { get { return m_subdetailtemp_6; } }
+        public Dictionary<int, string[]> SubdetailTemp_1 { get { return m_subdetailtemp_1; } }
+        public Dictionary<int, string[]> SubdetailTemp_2 { get { return m_subdetailtemp_2; } }
+        public Dictionary<int, string[]> SubdetailTemp_3 { get { return m_subdetailtemp_3; } }
+        public Dictionary<int, string[]> SubdetailTemp_4 { get { return m_subdetailtemp_4; } }
+        public Dictionary<int, string[]> SubdetailTemp_5 { get { return m_subdetailtemp_5; } }
+        public Dictionary<int, string[]> SubdetailTemp_6 { get { return m_subdetailtemp_6; } }
 
         #endregion
 
@@ -688,9 +688,8 @@ namespace LorveTro
                                         }
                                         catch (Exception f)
                                         {
-                                            string F = f.Message;
                                             u.Log("Warning : Load Cookie fails for " + m_siteurl + "!");
-                                            u.Log(F + "\n");
+                                            u.Log(f.Message + "\n");
                                         }
                                     }
                                     if (s.ToLower().Contains("nopageoverlap"))
@@ -3178,7 +3177,7 @@ namespace LorveTro
 						// second and shifted by 621355968000000000, the tick count at 1970-01-01.
 						// For example, 1700000000 becomes 1700000000 × 10^7 + 621355968000000000
 						// ticks.
-						DateTime dt = DateTime.FromBinary(System.Convert.ToInt64(explodedcookie[4].Split('.')[0])*10000000+(long)621355968000000000);
+						DateTime dt = DateTime.FromBinary(System.Convert.ToInt64(explodedcookie[4].Split('.')[0])*10000000+621355968000000000);
 						DateTime now =  DateTime.Now;
 						// The cookie expiry is compared against local time shifted by the negated
 						// site offset. m_offset is -(site UTC hours), so subtracting it adds the
@@ -3261,8 +3260,7 @@ namespace LorveTro
 		public bool  CheckRobots (string url , Config config)
         {
             string robots = "";
-            char u = Path.DirectorySeparatorChar;
-            string usep = u.ToString();
+            string usep = Path.DirectorySeparatorChar.ToString();
             string robotsPath = Program.ConfigIniLogPath + "robots";
             if (!Directory.Exists(robotsPath)) { Directory.CreateDirectory(robotsPath); }
 

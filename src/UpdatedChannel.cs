@@ -12,7 +12,7 @@ namespace LorveTro
         public string Logo;
         public int Shows = 0;
         public int Changed = 0;
-        public int Gabs = 0;
+        public int Gaps = 0;
         public int Added2Begin = 0;
         public int Added2End = 0;
         public int UnChanged = 0;

@@ -859,11 +859,11 @@ namespace LorveTro
                             {
                                 SW.Write( text );
                                 SW.WriteLine( chan.Name );
-                                if( ( chan.Gabs + chan.Changed + chan.Added2Begin + chan.Added2End ) == 0 )
+                                if( ( chan.Gaps + chan.Changed + chan.Added2Begin + chan.Added2End ) == 0 )
                                     SW.WriteLine( "     no changes, no update necessary !" );
                                 else
                                 {
-                                    SW.WriteLine( "     missing shows added       " + chan.Gabs );
+                                    SW.WriteLine( "     missing shows added       " + chan.Gaps );
                                     SW.WriteLine( "     changed shows updated     " + chan.Changed );
                                     SW.WriteLine( "     new shows added           " + ( chan.Added2Begin + chan.Added2End ) );
                                 }
@@ -871,7 +871,7 @@ namespace LorveTro
                                 SW.WriteLine( "     total after update        " + chan.Shows );
                                 // Time per update is only written when this channel had updates
                                 // and some timing was recorded.
-                                if( ( chan.Added2Begin + chan.Added2End + chan.Changed + chan.Gabs ) > 0 && m_timePerUpdate.TotalSeconds > 0.0 )
+                                if( ( chan.Added2Begin + chan.Added2End + chan.Changed + chan.Gaps ) > 0 && m_timePerUpdate.TotalSeconds > 0.0 )
                                 {
                                     string v = m_timePerUpdate.TotalSeconds.ToString( "F2" );
                                     SW.WriteLine( "     elapstime / updated show  " + v + " seconds\n" );

@@ -310,22 +310,22 @@ namespace LorveTro
         m_subdetailpreviousshown = GetMultiElement(show, scrubstrings.SubdetailPreviousShown);
 
         ElementName = "subdetail_temp_1";
-        m_subdetailtemp_1 = GetMultiElement(show, scrubstrings.SubdetailScratch1);
+        m_subdetailtemp_1 = GetMultiElement(show, scrubstrings.SubdetailTemp_1);
 
         ElementName = "subdetail_temp_2";
-        m_subdetailtemp_2 = GetMultiElement(show, scrubstrings.SubdetailScratch2);
+        m_subdetailtemp_2 = GetMultiElement(show, scrubstrings.SubdetailTemp_2);
 
         ElementName = "subdetail_temp_3";
-        m_subdetailtemp_3 = GetMultiElement(show, scrubstrings.SubdetailScratch3);
+        m_subdetailtemp_3 = GetMultiElement(show, scrubstrings.SubdetailTemp_3);
 
         ElementName = "subdetail_temp_4";
-        m_subdetailtemp_4 = GetMultiElement(show, scrubstrings.SubdetailScratch4);
+        m_subdetailtemp_4 = GetMultiElement(show, scrubstrings.SubdetailTemp_4);
 
         ElementName = "subdetail_temp_5";
-        m_subdetailtemp_5 = GetMultiElement(show, scrubstrings.SubdetailScratch5);
+        m_subdetailtemp_5 = GetMultiElement(show, scrubstrings.SubdetailTemp_5);
 
         ElementName = "subdetail_temp_6";
-        m_subdetailtemp_6 = GetMultiElement(show, scrubstrings.SubdetailScratch6);
+        m_subdetailtemp_6 = GetMultiElement(show, scrubstrings.SubdetailTemp_6);
 
         // Operations run last, after every subdetail value is filled, and only those selected for
         // "showsubdetails".
@@ -450,22 +450,22 @@ namespace LorveTro
         m_previousshown = GetMultiElement(show, scrubstrings.PreviousShown);
 
         ElementName = "temp_1";
-        m_temp_1 = GetMultiElement(show, scrubstrings.Scratch1);
+        m_temp_1 = GetMultiElement(show, scrubstrings.Temp_1);
 
         ElementName = "temp_2";
-        m_temp_2 = GetMultiElement(show, scrubstrings.Scratch2);
+        m_temp_2 = GetMultiElement(show, scrubstrings.Temp_2);
 
         ElementName = "temp_3";
-        m_temp_3 = GetMultiElement(show, scrubstrings.Scratch3);
+        m_temp_3 = GetMultiElement(show, scrubstrings.Temp_3);
 
         ElementName = "temp_4";
-        m_temp_4 = GetMultiElement(show, scrubstrings.Scratch4);
+        m_temp_4 = GetMultiElement(show, scrubstrings.Temp_4);
 
         ElementName = "temp_5";
-        m_temp_5 = GetMultiElement(show, scrubstrings.Scratch5);
+        m_temp_5 = GetMultiElement(show, scrubstrings.Temp_5);
 
         ElementName = "temp_6";
-        m_temp_6 = GetMultiElement(show, scrubstrings.Scratch6);
+        m_temp_6 = GetMultiElement(show, scrubstrings.Temp_6);
 
         // Operations run last, after every detail value is filled, and only those selected for
         // "showdetails".
