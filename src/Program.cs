@@ -1748,9 +1748,9 @@ namespace LorveTro
                         xmlbufferS = "";
                         // Priority for single-value fields is detail page first, then subdetail,
                         // then index.
-                        if (scrubber.TitleOriginal != "") { xmlbufferS = scrubber.TitleOriginal; show.TitleLanguage = scrubber.TitleLangauge; }
-                        else if (scrubber.SubdetailTitleOriginal != "") { xmlbufferS = scrubber.SubdetailTitleOriginal; show.TitleLanguage = scrubber.SubdetailTitleLangauge; }
-                        else if (scrubber.IndexTitleOriginal != "") { xmlbufferS = scrubber.IndexTitleOriginal; show.TitleLanguage = scrubber.IndexTitleLangauge; }
+                        if (scrubber.TitleOriginal != "") { xmlbufferS = scrubber.TitleOriginal; show.TitleLanguage = scrubber.TitleLanguage; }
+                        else if (scrubber.SubdetailTitleOriginal != "") { xmlbufferS = scrubber.SubdetailTitleOriginal; show.TitleLanguage = scrubber.SubdetailTitleLanguage; }
+                        else if (scrubber.IndexTitleOriginal != "") { xmlbufferS = scrubber.IndexTitleOriginal; show.TitleLanguage = scrubber.IndexTitleLanguage; }
                         if (xmlbufferS != "") { show.TitleOriginal = utils.stripNonValidXMLCharacters(xmlbufferS.Replace("|", " ").Trim()); }
 
                         // SubTitle

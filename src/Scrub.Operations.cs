@@ -12,22 +12,22 @@ namespace LorveTro
             string productiondate = "";
             // Each '|'-separated segment is searched in turn, and the first segment holding an
             // acceptable year ends the search.
-            string[] cronkjob = inhere.Split('|');
+            string[] segments = inhere.Split('|');
             int i = 0;
-            int dispoja = 0;
+            int wordlength = 0;
             int productionyear = 0;
             bool isproductiondate = false;
 
-            foreach (string con in cronkjob) {
+            foreach (string segment in segments) {
  
  
                i=0;
                 // The loop stops as soon as a word is accepted. A rejected candidate sets
                 // isproductiondate back to false, so scanning goes on with the next word.
-                while (!isproductiondate && i < con.Trim().Split(new[] { ' ', ',', '.', ':', ';', '(', ')', '[', ']', '<', '>', '?', '!', '^', '{', '}', '\n', '\t', '\r' }, StringSplitOptions.RemoveEmptyEntries).Length){
+                while (!isproductiondate && i < segment.Trim().Split(new[] { ' ', ',', '.', ':', ';', '(', ')', '[', ']', '<', '>', '?', '!', '^', '{', '}', '\n', '\t', '\r' }, StringSplitOptions.RemoveEmptyEntries).Length){
                     // The same separators as the loop condition are used, so index i always points
                     // into the same word list that the condition counted.
-                    string word = con.Trim().Split(new[] { ' ', ',', '.', ':', ';', '(', ')', '[', ']', '<', '>', '?', '!', '^', '{', '}', '\n', '\t', '\r' }, StringSplitOptions.RemoveEmptyEntries)[i];
+                    string word = segment.Trim().Split(new[] { ' ', ',', '.', ':', ';', '(', ')', '[', ']', '<', '>', '?', '!', '^', '{', '}', '\n', '\t', '\r' }, StringSplitOptions.RemoveEmptyEntries)[i];
                     // ToLower does not change digits. It only makes the stripped word consistent
                     // for the parse below.
                     char[] charArray = word.ToLower().ToCharArray();
@@ -45,7 +45,7 @@ namespace LorveTro
                     // The length is taken after stripping and before parsing. int.TryParse accepts
                     // "+1999" as 1999, but the length of 5 rejects it. "01999" is rejected the
                     // same way.
-                    dispoja = word.Length;
+                    wordlength = word.Length;
 
  
  
@@ -59,7 +59,7 @@ namespace LorveTro
                         // A year is accepted only with exactly four characters and a value from
                         // 1900 up to one year after the job start year. If the job started in
                         // 2024, for example, 1900 to 2025 pass and 1899 or 2026 fail.
-                        if (productionyear < 1900 || productionyear > Program.JobStart.Year + 1 || dispoja != 4)
+                        if (productionyear < 1900 || productionyear > Program.JobStart.Year + 1 || wordlength != 4)
                         {
                             isproductiondate = false;
                         }
@@ -165,9 +165,9 @@ public void ScrubOperations(Dictionary<int, string> operations, string type, boo
                 if(inloop[0].Contains("max=")) {
                     // Takes the text after "max=" up to the first ')' or space, so "max=5)" gives
                     // a loop limit of 5. Without "max=", the limit stays at 100.
-                    string cron=inloop[0].Split(maxish, StringSplitOptions.RemoveEmptyEntries)[1];
+                    string maxtext=inloop[0].Split(maxish, StringSplitOptions.RemoveEmptyEntries)[1];
                     string[] ss = new string[] { ")", " " };
-                    loopmax =int.Parse(cron.Split(ss, StringSplitOptions.RemoveEmptyEntries)[0]);
+                    loopmax =int.Parse(maxtext.Split(ss, StringSplitOptions.RemoveEmptyEntries)[0]);
                  
                      }
 
@@ -306,9 +306,9 @@ public void ScrubOperations(Dictionary<int, string> operations, string type, boo
                     small = small.Replace(replacethis, "scrubs");
                     operation = small.Split('|');
                     int i = 0;
-                    foreach (string cron in operation)
+                    foreach (string maxtext in operation)
                     {
-                        if(cron.Contains("scrubs")) { operation[i]=operation[i].Replace("scrubs",replacethis); }
+                        if(maxtext.Contains("scrubs")) { operation[i]=operation[i].Replace("scrubs",replacethis); }
                         i++;
                     }
                 }

@@ -685,11 +685,11 @@ namespace LorveTro
                         addel = addel + separators;
                      }
                      count = 0;
-                     foreach (String meq in elements)
+                     foreach (String entry in elements)
                      {
-                        if (condition == "notnull" && meq != "") { new_element[count] = addel + meq; }
-                        if (condition == "null" && meq == "") { new_element[count] = addel; }
-                        if (condition == "anycase") { new_element[count] = addel + meq; }
+                        if (condition == "notnull" && entry != "") { new_element[count] = addel + entry; }
+                        if (condition == "null" && entry == "") { new_element[count] = addel; }
+                        if (condition == "anycase") { new_element[count] = addel + entry; }
                         count++;
                      }
                   }
@@ -713,11 +713,11 @@ namespace LorveTro
                         addel = addel + separators;
                      }
                      count = 0;
-                     foreach (String meq in elements)
+                     foreach (String entry in elements)
                      {// MEQ is the EL
-                        if (condition == "notnull" && meq != "") { new_element[count] = meq + addel; }
-                        if (condition == "null" && meq == "") { new_element[count] = addel; }
-                        if (condition == "anycase") { new_element[count] = meq + addel; }
+                        if (condition == "notnull" && entry != "") { new_element[count] = entry + addel; }
+                        if (condition == "null" && entry == "") { new_element[count] = addel; }
+                        if (condition == "anycase") { new_element[count] = entry + addel; }
                         count++;
                      }
                   }

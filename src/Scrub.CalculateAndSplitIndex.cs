@@ -297,7 +297,7 @@ namespace LorveTro
                             string[] ress = element.Split(val, StringSplitOptions.None);
                             // Splitting on the text gives one more part than there are
                             // occurrences, so "a,b,c" split on "," counts 2.
-                            result = (double)ress.Length - 1;
+                            result = ress.Length - 1;
                             if (debug && !Silent) { u.Log("     Calculate \"" + val[0].Replace("!?double!?", "\"").Replace("!?single!?", "'") + "\" # (count)"); u.Log("     Result = " + Format(result, format, dateformat)); }
                         }
                     }
@@ -310,22 +310,22 @@ namespace LorveTro
                         switch (type)
                         {
                             case "char":
-                                result = (double)element.Length;
+                                result = element.Length;
                                 break;
                             case "word":
                                 element = element.Replace("|", " ");
                                 string[] words = element.Split(new char[] { ' ' });
-                                result = (double)words.Length;
+                                result = words.Length;
                                 break;
                             case "sentence":
                                 char[] sentenseseparator = { '.', '?', '!', '|' };
                                 string[] sentences = element.Split(sentenseseparator, StringSplitOptions.RemoveEmptyEntries);
-                                result = (double)sentences.Length;
+                                result = sentences.Length;
                                 break;
                             case "element":
                                 char[] separator = { '|' };
                                 string[] elements = element.Split(separator, StringSplitOptions.None);
-                                result = (double)elements.Length;
+                                result = elements.Length;
                                 break;
                         }
                         if (debug && !Silent) { u.Log("     Calculate  # , type=" + type + " ; length"); u.Log("     Result = " + Format(result, format, dateformat)); }
@@ -347,9 +347,9 @@ namespace LorveTro
                         switch (type)
                         {
                             case "char":
-                                result = (double)element.IndexOf(val[0]);
+                                result = element.IndexOf(val[0]);
                                 if (selectElementOrCondition == "-@ (last-index-of)")
-                                    result = (double)element.LastIndexOf(val[0]);
+                                    result = element.LastIndexOf(val[0]);
 
                                 break;
                             case "word":
@@ -368,7 +368,7 @@ namespace LorveTro
                                 // After a forward search that finds nothing, x equals Length, and
                                 // this turns it into -1. A backward search already stops at -1.
                                 if (x == words.Length) x = -1;
-                                result = (double)x;
+                                result = x;
                                 break;
                             case "sentence":
                                 char[] sentenseseparator = { '.', '?', '!', '|' };
@@ -383,7 +383,7 @@ namespace LorveTro
                                         if (sentences[x].Contains(val[0])) break;
 
                                 if (x == sentences.Length) x = -1;
-                                result = (double)x;
+                                result = x;
                                 break;
                             case "element":
                                 sentenseseparator = new char[] { '|' };
@@ -398,12 +398,12 @@ namespace LorveTro
                                         if (elements[x].Contains(val[0])) break;
 
                                 if (x == elements.Length) x = -1;
-                                result = (double)x;
+                                result = x;
                                 break;
                             default:
-                                result = (double)element.IndexOf(val[0]);
+                                result = element.IndexOf(val[0]);
                                 if (selectElementOrCondition == "-@ (last-index-of)")
-                                    result = (double)element.LastIndexOf(val[0]);
+                                    result = element.LastIndexOf(val[0]);
                                 break;
                         }
                         if (debug && !Silent) { u.Log("     Calculate \"" + val[0].Replace("!?double!?", "\"").Replace("!?single!?", "'") +"\" " + selectElementOrCondition); u.Log("     Result = " + Format(result, format, dateformat)); }

@@ -533,7 +533,7 @@ namespace LorveTro
     public string Duration { get { return m_duration; } }
     public string IndexTitle { get { return m_indextitle; } }
     public string IndexTitleOriginal { get { return m_indextitleoriginal; } }
-    public string IndexTitleLangauge { get { return m_indextitlelanguage; } }
+    public string IndexTitleLanguage { get { return m_indextitlelanguage; } }
     public string IndexVariableElement { get { return m_indexvariableelement; } }
     public string IndexSubTitle { get { return m_indexsubtitle; } }
     public string IndexDescription { get { return m_indexdescription; } }
@@ -570,7 +570,7 @@ namespace LorveTro
     public string UrlSub { get { return m_urlsubdetail; } }
     public string Title { get { return m_title; } }
     public string TitleOriginal { get { return m_titleoriginal; } }
-    public string TitleLangauge { get { return m_titlelanguage; } }
+    public string TitleLanguage { get { return m_titlelanguage; } }
     public string SubTitle { get { return m_subtitle; } }
     public string Description { get { return m_description; } }
     public string Director { get { return m_director; } }
@@ -601,7 +601,7 @@ namespace LorveTro
 
     public string SubdetailTitle { get { return m_subdetailtitle; } }
     public string SubdetailTitleOriginal { get { return m_subdetailtitleoriginal; } }
-    public string SubdetailTitleLangauge { get { return m_subdetailtitlelanguage; } }
+    public string SubdetailTitleLanguage { get { return m_subdetailtitlelanguage; } }
     public string SubdetailSubTitle { get { return m_subdetailsubtitle; } }
     public string SubdetailDescription { get { return m_subdetaildescription; } }
     public string SubdetailDirector { get { return m_subdetaildirector; } }
