@@ -158,9 +158,9 @@ namespace LorveTro
         public string RemoveNoNameComponents( string credit )
         {
             double d;
-            string hulp = credit;
-            string [] test = hulp.Split( new char [] { ' ', '\u00A0' } );
-            foreach( string s in test )
+            string name = credit;
+            string [] words = name.Split( new char [] { ' ', '\u00A0' } );
+            foreach( string s in words )
             {
                 // Any space-separated token holding a bracket or parsing as a number is removed;
                 // e.g. "John Smith (Host) 2" gives "John Smith". Replace removes every occurrence
@@ -168,10 +168,10 @@ namespace LorveTro
                 if( ( s.Contains( "(" ) ) | ( s.Contains( ")" ) ) | ( s.Contains( "[" ) ) | ( s.Contains( "]" ) ) | ( s.Contains( "{" ) ) |
                     ( s.Contains( "}" ) ) | ( double.TryParse( s, out d ) ) )
                 {
-                    hulp = hulp.Replace( s, "" );
+                    name = name.Replace( s, "" );
                 }
             }
-            return hulp.Trim();
+            return name.Trim();
         }
 
         public string RemoveElements( string multielement, int[] indices, bool debug ) // to be used for the XMLTV elements catagory, episodenum and star-rating, eg [0-1,3]
@@ -250,7 +250,7 @@ namespace LorveTro
             if( I_Name.Length > maxLength ) maxLength = I_Name.Length;
             // Similarity is one minus distance over the longer length, e.g. distance 2 over 10
             // characters gives 80.
-            float levPercA = (1.0f - (float)levenshteinDistance / (float)maxLength) * 100;
+            float levPercA = (1.0f - (float)levenshteinDistance / maxLength) * 100;
             // only last name...
             string last1 = X_Name.Substring( X_Name.LastIndexOf( " " ) + 1 );
             string last2 = I_Name.Substring( I_Name.LastIndexOf( " " ) + 1 );
@@ -258,7 +258,7 @@ namespace LorveTro
             maxLength = last1.Length;
             if( last2.Length > maxLength ) maxLength = last2.Length;
             // If both names end with a space both last words are empty and score 0.
-            float levPercL = maxLength == 0 ? 0 : (1.0f - (float)levenshteinDistance / (float)maxLength) * 100;
+            float levPercL = maxLength == 0 ? 0 : (1.0f - (float)levenshteinDistance / maxLength) * 100;
             // calculate mean match
             return (levPercA + levPercL) / 2;
         }
@@ -354,23 +354,23 @@ namespace LorveTro
                     X_Title = RemoveDiacritics( X_Title ).ToLower();
 
                     // remove double points e.g. Casino Royale live h.../...24 uur
-                    char[] tempca = X_Title.ToLower().ToCharArray();
+                    char[] chars = X_Title.ToLower().ToCharArray();
                     X_Title = "";
-                    for( int i = 0; i < tempca.Length; i++ )
+                    for( int i = 0; i < chars.Length; i++ )
                     {
-                        char notx = ' ';
-                        char tempc = tempca[i];
-                        if( i != 0 ) notx = tempca[i - 1];
-                        if( !( Char.IsLetter( notx ) && tempc == '.' ) ) X_Title += tempc;
+                        char previous = ' ';
+                        char current = chars[i];
+                        if( i != 0 ) previous = chars[i - 1];
+                        if( !( Char.IsLetter( previous ) && current == '.' ) ) X_Title += current;
                     }
-                    tempca = I_Title.ToLower().ToCharArray();
+                    chars = I_Title.ToLower().ToCharArray();
                     I_Title = "";
-                    for( int i = 0; i < tempca.Length; i++ )
+                    for( int i = 0; i < chars.Length; i++ )
                     {
-                        char notx = ' ';
-                        char tempc = tempca[i];
-                        if( i != 0 ) notx = tempca[i - 1];
-                        if( !( Char.IsLetter( notx ) && tempc == '.' ) ) I_Title += tempc;
+                        char previous = ' ';
+                        char current = chars[i];
+                        if( i != 0 ) previous = chars[i - 1];
+                        if( !( Char.IsLetter( previous ) && current == '.' ) ) I_Title += current;
                     }
 
                     X_Title = X_Title.Replace( "  ", " " ).Trim();
@@ -509,23 +509,23 @@ namespace LorveTro
                     X_Title = RemoveDiacritics( X_Title ).ToLower();
 
                     // remove double points e.g. Casino Royale live h.../...24 uur
-                    char[] tempca = X_Title.ToLower().ToCharArray();
+                    char[] chars = X_Title.ToLower().ToCharArray();
                     X_Title = "";
-                    for( int i = 0; i < tempca.Length; i++ )
+                    for( int i = 0; i < chars.Length; i++ )
                     {
-                        char notx = ' ';
-                        char tempc = tempca[i];
-                        if( i != 0 ) notx = tempca[i - 1];
-                        if( !( Char.IsLetter( notx ) && tempc == '.' ) ) X_Title += tempc;
+                        char previous = ' ';
+                        char current = chars[i];
+                        if( i != 0 ) previous = chars[i - 1];
+                        if( !( Char.IsLetter( previous ) && current == '.' ) ) X_Title += current;
                     }
-                    tempca = I_Title.ToLower().ToCharArray();
+                    chars = I_Title.ToLower().ToCharArray();
                     I_Title = "";
-                    for( int i = 0; i < tempca.Length; i++ )
+                    for( int i = 0; i < chars.Length; i++ )
                     {
-                        char notx = ' ';
-                        char tempc = tempca[i];
-                        if( i != 0 ) notx = tempca[i - 1];
-                        if( !( Char.IsLetter( notx ) && tempc == '.' ) ) I_Title += tempc;
+                        char previous = ' ';
+                        char current = chars[i];
+                        if( i != 0 ) previous = chars[i - 1];
+                        if( !( Char.IsLetter( previous ) && current == '.' ) ) I_Title += current;
                     }
 
                     X_Title = X_Title.Replace( "  ", " " ).Trim();
@@ -583,7 +583,7 @@ namespace LorveTro
                         if( X_Title.Length > maxLength ) maxLength = X_Title.Length;
                         // Levenshtein similarity as in NameMatchLev, e.g. distance 3 over 12
                         // characters gives 75.
-                        chance2 = ( 1.0f - ( (float)levenshteinDistance / (float)maxLength ) ) * 100;
+                        chance2 = ( 1.0f - ( (float)levenshteinDistance / maxLength ) ) * 100;
                         // The best score over all subtitle pairs is kept.
                         if( chance < chance2 ) chance = chance2;
                     }
@@ -629,10 +629,9 @@ namespace LorveTro
         {
             StringBuilder sb = new StringBuilder();
             char c;
-            string s = text;
-            for( int i = 0; i < s.Length; i++ )
+            for( int i = 0; i < text.Length; i++ )
             {
-                c = s[i];
+                c = text[i];
                 // Every character above ASCII becomes a decimal entity, e.g. 'é' gives "&#233;".
                 // Characters outside the BMP are encoded as two surrogate entities.
                 if( c > 127 )
@@ -732,17 +731,16 @@ namespace LorveTro
                     if( i < stIn.Length - 2 ) // not end of line check
                     {
                         int intoct = 0;
-                        string test = stIn.Substring( i + 1, 2 );
+                        string hex = stIn.Substring( i + 1, 2 );
                         bool manual = true;
-                        if( test.Contains( " " ) ) manual = false; // doesn't contain hex prepender
-                        if( manual && int.TryParse( test, NumberStyles.HexNumber, Program.CultureInside, out intoct ) )
+                        if( hex.Contains( " " ) ) manual = false; // doesn't contain hex prepender
+                        if( manual && int.TryParse( hex, NumberStyles.HexNumber, Program.CultureInside, out intoct ) )
                         {
                             char v = (char)intoct;
                             // Codes 128 to 255 are taken as single Latin-1 characters, e.g. "%E9"
                             // gives 'é'; lower codes go through Uri.UnescapeDataString.
                             if( intoct > 127 && intoct < 256 )
                             {
-                                v = (char)intoct;
                                 result += v;
                                 iPlus = i + 3;
                             }
@@ -824,7 +822,7 @@ namespace LorveTro
         {
             if( m_logging )
             {
-                bool Gone = true;
+                bool pending = true;
                 Stopwatch timetry = new Stopwatch();
                 timetry.Start();
                 do
@@ -879,14 +877,14 @@ namespace LorveTro
                             }
                             SW.Flush();
                             SW.Close();
-                            Gone = false;
+                            pending = false;
                         }
                     }
                     catch
                     {
                     }
                 }
-                while( Gone && timetry.ElapsedMilliseconds < 3000 ); // try for (max) 3 seconds
+                while( pending && timetry.ElapsedMilliseconds < 3000 ); // try for (max) 3 seconds
                 timetry.Stop();
             }
         }
@@ -895,7 +893,7 @@ namespace LorveTro
         {
             if( m_logging )
             {
-                bool Gone = true;
+                bool pending = true;
                 Stopwatch timetry = new Stopwatch();
                 timetry.Start();
                 do
@@ -911,14 +909,14 @@ namespace LorveTro
                             SW.WriteLine( text );
                             SW.Flush();
                             SW.Close();
-                            Gone = false;
+                            pending = false;
                         }
                     }
                     catch
                     {
                     }
                 }
-                while( Gone && timetry.ElapsedMilliseconds < 3000 ); // try for (max) 3 seconds
+                while( pending && timetry.ElapsedMilliseconds < 3000 ); // try for (max) 3 seconds
                 timetry.Stop();
             }
         }
@@ -1024,7 +1022,7 @@ namespace LorveTro
             }
         }
 
-        private DateTime Ticks; // time for updates per hour calculation
+        private DateTime updatestart; // time for updates per hour calculation
 
         public void recordTimePerUpdate( string StartStopReset )
         {
@@ -1033,10 +1031,10 @@ namespace LorveTro
             {
                 case "Start":
                     m_nbrOfUpdates++;
-                    Ticks = DateTime.Now;
+                    updatestart = DateTime.Now;
                     break;
                 case "Stop":
-                    m_timeAllUpdates += ( DateTime.Now.Subtract( Ticks ) );
+                    m_timeAllUpdates += ( DateTime.Now.Subtract( updatestart ) );
                     // Mean time per update; "Stop" before any "Start" divides by zero. "Reset"
                     // leaves m_timePerUpdate unchanged.
                     m_timePerUpdate = new TimeSpan( m_timeAllUpdates.Ticks / m_nbrOfUpdates );
