@@ -306,9 +306,9 @@ public void ScrubOperations(Dictionary<int, string> operations, string type, boo
                     small = small.Replace(replacethis, "scrubs");
                     operation = small.Split('|');
                     int i = 0;
-                    foreach (string maxtext in operation)
+                    foreach (string part in operation)
                     {
-                        if(maxtext.Contains("scrubs")) { operation[i]=operation[i].Replace("scrubs",replacethis); }
+                        if(part.Contains("scrubs")) { operation[i]=operation[i].Replace("scrubs",replacethis); }
                         i++;
                     }
                 }
